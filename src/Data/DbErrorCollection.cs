@@ -1,0 +1,73 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Dallerex.Data
+{
+	public class DbErrorCollection : ICollection
+	{
+		#region ICollection Members
+
+		public void Add(DbError error)
+		{
+			m_errors.Add(error);
+		}
+
+		public DbError this[Int32 iIndex]
+		{
+			get
+			{
+				return m_errors[iIndex];
+			}
+		}
+
+		public void CopyTo(Array array, Int32 index)
+		{
+			// Only a DbError[] target is filled. Any other array type is ignored without an error.
+			if(array is DbError[])
+			{
+				DbError[] dbErrors = array as DbError[];
+				m_errors.CopyTo(dbErrors, index);
+			}
+		}
+
+		public Int32 Count
+		{
+			get
+			{
+				return m_errors.Count;
+			}
+		}
+
+		public Boolean IsSynchronized
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public Object SyncRoot
+		{
+			get
+			{
+				return null;
+			}
+		}
+		#endregion
+
+		#region IEnumerable Members
+
+		public IEnumerator GetEnumerator()
+		{
+			return (IEnumerator) m_errors.GetEnumerator();
+		}
+		#endregion
+
+		/// <summary>
+		/// The initial capacity of 16 only sizes the list up front, and it grows past that as
+		/// errors are added.
+		/// </summary>
+		private List<DbError> m_errors = new List<DbError>(16);
+	}
+}

@@ -1,0 +1,5 @@
+using Dallerex.Data;
+
+namespace Dallerex.DesktopSqlCe
+{
+}

@@ -1,0 +1,6 @@
+using Dallerex.Data;
+
+
+namespace Dallerex.DesktopSqlCe
+{
+}

@@ -302,4 +302,13 @@ namespace Dallerex.Data
 		} // UserData
 		#endregion
 	} // DbColumn
+
+	/// <summary>
+	/// The OLE DB status of a column value.
+	/// </summary>
+	public enum ColumnStatus
+	{
+		Ok = 0,
+		IsNull = 3
+	}
 } // Dallerex.Data

@@ -378,4 +378,14 @@ namespace Dallerex.Data
 	
 	
 	} // DbColumnType
+
+	/// <summary>
+	/// The OLE DB DBTYPE numbers of the device's column types.
+	/// </summary>
+	public enum OleDbType
+	{
+		I2 = 2, I4 = 3, R4 = 4, R8 = 5, CY = 6, DATE = 7, BSTR = 8, IDISPATCH = 9, ERROR = 10,
+		BOOL = 11, DECIMAL = 14, I1 = 16, UI1 = 17, UI2 = 18, UI4 = 19, I8 = 20, GUID = 72,
+		BYTES = 128, STR = 129, WSTR = 130, NUMERIC = 131, DBDATE = 133, DBTIME = 134, DBTIMESTAMP = 135
+	}
 } // Dallerex.Data

@@ -90,4 +90,11 @@ namespace Dallerex.Data
         {
         }
     }
+
+    /// <summary>
+    /// Seek options, passed to the device as their number.
+    /// </summary>
+    public enum DbSeekOptions
+    {
+    }
 }

@@ -48,4 +48,20 @@ namespace Dallerex.Data
             get { return m_exception; }
         }
     }
+
+    /// <summary>
+    /// Handles the RowInserted event.
+    /// </summary>
+    public delegate void RowInsertedEventHandler(object sender, RowInsertedCancelEventArgs e);
+
+    /// <summary>
+    /// A source of rows for a batch insert.
+    /// </summary>
+    public interface IRowset
+    {
+        int ColumnCount { get; }
+        bool MoveFirst();
+        bool MoveNext();
+        int GetValues(object[] values);
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace Dallerex.DesktopSqlCe
 {
@@ -88,5 +89,27 @@ namespace Dallerex.DesktopSqlCe
 		private Pipe m_pipe;
 		#endregion
 
+	}
+
+	/// <summary>
+	/// A file found on the device.
+	/// </summary>
+	public struct CeFileInfo
+	{
+		public string m_strFileName;
+		public uint m_dwAttr;
+		public DateTime m_dtLastWrite;
+		public ulong m_ulFileSize;
+	}
+
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+	internal struct FILE_REC
+	{
+		public uint dwAttr;
+		public long ftLastWrite;
+		public uint dwFileSizeHi;
+		public uint dwFileSizeLo;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)]
+		public string strFileName;
 	}
 }

@@ -223,4 +223,7 @@ namespace Dallerex.DesktopSqlCe
 			}
 		}
 	}
+
+	public delegate void SqlCeRowUpdatingEventHandler(object sender, SqlCeRowUpdatingEventArgs e);
+	public delegate void SqlCeRowUpdatedEventHandler(object sender, SqlCeRowUpdatedEventArgs e);
 }

@@ -166,4 +166,19 @@ namespace Dallerex.DesktopSqlCe
 			GC.SuppressFinalize(this);
 		}
 	}
+
+	/// <summary>
+	/// The messages of the connection manager.
+	/// </summary>
+	public enum DeviceMonitorMsg
+	{
+		None = 0
+	}
+
+	public delegate void DeviceMonitorEventHandler(object sender, DeviceMonitorEventArgs e);
+
+	/// <summary>
+	/// Native callback of the connection manager.
+	/// </summary>
+	internal delegate void DccManCallback(int wParam, uint lParam);
 }

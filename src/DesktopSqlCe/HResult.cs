@@ -62,4 +62,11 @@ namespace Dallerex.DesktopSqlCe
 			return m_hr.ToString();
 		}
 	}
+
+	/// <summary>
+	/// HRESULT values.
+	/// </summary>
+	public enum HR
+	{
+	}
 }

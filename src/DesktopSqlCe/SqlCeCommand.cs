@@ -439,4 +439,9 @@ namespace Dallerex.DesktopSqlCe
 			return this.ExecuteReader(behavior);
 		}
 	}
+
+	public enum CommandReturns
+	{
+		Data
+	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Runtime.InteropServices;
 using System.Data;
 using System.Collections.Generic;
 using Dallerex.Data;
@@ -625,5 +626,73 @@ namespace Dallerex.DesktopSqlCe
             // Suppressing finalization keeps the finalizer from running Dispose a second time.
             GC.SuppressFinalize(this);
         }
+    }
+
+    public delegate void SqlCeDatabaseClosedEventHandler(object sender, EventArgs e);
+    public delegate void SqlCeTableCreatedEventHandler(object sender, SqlCeTableCreatedEventArgs e);
+
+    /// <summary>
+    /// Database versions, as numbered by the device.
+    /// </summary>
+    public enum SqlCeVersion
+    {
+    }
+
+    /// <summary>
+    /// Encryption modes, as numbered by the device.
+    /// </summary>
+    public enum SqlCeEncryptionMode
+    {
+    }
+
+    /// <summary>
+    /// Transaction commit modes, as numbered by the device.
+    /// </summary>
+    public enum SqlCeTransactionCommitMode
+    {
+    }
+
+    /// <summary>
+    /// Database initialization modes, as numbered by the device.
+    /// </summary>
+    public enum SqlCeDatabaseInitMode
+    {
+    }
+
+    /// <summary>
+    /// The database properties passed to the device on Open and Create.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+    public struct RSQL_DATABASE
+    {
+        public string strFileName;
+        public string strPassword;
+        public string strTempPath;
+        public int nEncryptMode;
+        public int nAutoShrink;
+        public int nBufferMax;
+        public int nCommitMode;
+        public int nDatabaseMax;
+        public int nFlushInterval;
+        public int nLocale;
+        public int nLockEscalation;
+        public int nLockTimeout;
+        public int nTempFileMax;
+        public int nVersion;
+        public int nInitMode;
+    }
+
+    /// <summary>
+    /// The new seed and increment of an identity column.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+    internal struct ALTERIDENTITY
+    {
+        public int iIndex;
+        public int nType;
+        public string strTableName;
+        public string strColumnName;
+        public int nSeed;
+        public int nIncr;
     }
 }

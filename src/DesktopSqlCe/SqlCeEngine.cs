@@ -93,4 +93,11 @@ namespace Dallerex.DesktopSqlCe
             }
         }
     }
+
+    /// <summary>
+    /// Repair options, as numbered by the device.
+    /// </summary>
+    public enum SqlCeRepairOption
+    {
+    }
 }

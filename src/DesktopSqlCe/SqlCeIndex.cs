@@ -292,4 +292,12 @@ namespace Dallerex.DesktopSqlCe
 
 		#endregion Properties
 	}
+
+	/// <summary>
+	/// How names are quoted in the SQL that is built.
+	/// </summary>
+	public enum ColumnDelimiter
+	{
+		DoubleQuote
+	}
 }

@@ -107,4 +107,13 @@ namespace Dallerex.DesktopSqlCe
         }
 }
 
+
+    /// <summary>
+    /// The collation of an index column, as numbered by the device.
+    /// </summary>
+    public enum Collation
+    {
+        NoncaseInsensitive = 0,
+        ASC = 1
+    }
 }

@@ -1850,4 +1850,48 @@ namespace Dallerex.DesktopSqlCe
 		}
 		#endregion // Additional services
 	}
+
+	public delegate void SqlCeRowLoadedEventHandler(object sender, SqlCeRowLoadedEventArgs e);
+
+	/// <summary>
+	/// When the device reports the errors of inserts and updates: at once, or after the batch.
+	/// </summary>
+	public enum SqlCeReportError
+	{
+		Sync = 0,
+		Defer = 1
+	}
+
+	/// <summary>
+	/// What the device tells of an open rowset.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+	public struct RowsetInfo
+	{
+		public int hr;
+		public int nType;
+		public int iIndex;
+		public int nColumns;
+		public int nIndexColumns;
+	}
+
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+	internal struct COLUMNINFO
+	{
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=128)]
+		public string strName;
+		public uint iOrdinal;
+		public uint dwFlags;
+		public uint ulColumnSize;
+		public ushort wBlobType;
+		public byte bPrecision;
+		public byte bScale;
+	}
+
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+	internal struct COLUMNDATA
+	{
+		public int dbStatus;
+		public int nLength;
+	}
 }

@@ -965,4 +965,24 @@ namespace Dallerex.DesktopSqlCe
 #endregion
 
 	}
+
+	public delegate void SqlCeRowTransferEventHandler(object sender, SqlCeRowTransferEventArgs e);
+
+	public enum SqlCeTableAdapterUpdateMode
+	{
+		RoundTrip
+	}
+
+	public enum SqlCeTableAdapterFillMode
+	{
+		Bulk,
+		Batch,
+		Line
+	}
+
+	public enum TransferState
+	{
+		Updating,
+		Updated
+	}
 }

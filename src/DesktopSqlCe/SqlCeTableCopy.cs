@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Dallerex.DesktopSqlCe
@@ -172,5 +173,41 @@ namespace Dallerex.DesktopSqlCe
                 throw new SqlCeException(msg);
             }
         }
+    }
+
+    public delegate void SqlCeTableCopyEventHandler(object sender, SqlCeTableCopyEventArgs e);
+
+    public enum TableCopyStatus
+    {
+        Done,
+        Error,
+        Progress
+    }
+
+    /// <summary>
+    /// The tables of a copy; nColumns counts the column maps.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+    internal struct SCHTableTransfer
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=128)]
+        public string strTableSrc;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=128)]
+        public string strTableTgt;
+        public int nColumns;
+    }
+
+    /// <summary>
+    /// A column of a copy; the device fills in both positions.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+    internal struct SCHColumnMap
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=128)]
+        public string strColumnSrc;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst=128)]
+        public string strColumnTgt;
+        public int iColumnSrc;
+        public int iColumnTgt;
     }
 }

@@ -119,6 +119,8 @@ namespace Dallerex.DesktopSqlCe
 
 			m_pipeTimeoutCallback = new PipeTimeoutCallback(TimeoutCallback);
 			SqlCeApi.PipeSetTimeoutCB(m_pPipe, m_pipeTimeoutCallback);
+			m_pipeAbortCallback = new PipeAbortCallback(AbortCallback);
+			SqlCeApi.PipeSetAbortCB(m_pPipe, m_pipeAbortCallback);
 			m_license = license;
 		}
 

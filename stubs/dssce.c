@@ -5,11 +5,18 @@
  * It keeps the licence check in force: it accepts no licence and no unlicensed use, so
  * every pipe open answers InvalidLicense and no pipe is ever open. The calls that need an
  * open pipe fail as their managed callers expect a failure. Only the entry points that a
- * public call can reach while no pipe is open are exported.
+ * public call can reach while no pipe is open are exported. It also stands in for the
+ * desktop's connection manager, which reports devices as they connect (see below).
  */
+#include <arpa/inet.h>
+#include <netinet/in.h>
+#include <poll.h>
+#include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/socket.h>
+#include <unistd.h>
 
 /* PipeStatus.InvalidLicense in Pipe.cs. */
 #define PIPE_INVALID_LICENSE 6
@@ -152,3 +159,133 @@ int RepairDatabase3(void *pipe, const wchar16 *src, const wchar16 *dest, int rep
 int TableTransfer(void *pipe, void *xfer, void *map) { return 0; }
 int BrowseFiles(void *pipe, const wchar16 *spec, unsigned attr) { return 0; }
 int SqlCeCmdCreate(void *pipe) { return CMD_WRITE_FAILED; }
+
+/*
+ * The desktop's connection manager. A client that connects to 127.0.0.1 on the port that
+ * DSSCE_DEVICE_PORT gives stands for a device connecting; with the setting unset the
+ * stand-in listens nowhere.
+ */
+/* DeviceMonitorMsg in DeviceMonitor.cs. */
+#define DEVICE_CONNECT 1
+#define DEVICE_DISCONNECT 2
+#define MAX_DEVICES 16
+
+typedef void (*dccman_cb)(int message, uint32_t address);
+
+typedef struct {
+    dccman_cb callback;
+    int listener;
+    int wake[2];
+    pthread_t thread;
+    int running;
+} dccman_rec;
+
+static void *dccman_listen(void *arg)
+{
+    dccman_rec *d = arg;
+    struct pollfd fds[2 + MAX_DEVICES];
+    uint32_t addresses[MAX_DEVICES];
+    int n = 0;
+
+    fds[0].fd = d->wake[0];
+    fds[0].events = POLLIN;
+    fds[1].fd = d->listener;
+    fds[1].events = POLLIN;
+    for (;;) {
+        if (poll(fds, 2 + n, -1) < 0)
+            continue;
+        if (fds[0].revents)
+            break;
+        for (int i = 0; i < n; i++) {
+            char buf[256];
+            if (fds[2 + i].revents && recv(fds[2 + i].fd, buf, sizeof buf, 0) <= 0) {
+                close(fds[2 + i].fd);
+                d->callback(DEVICE_DISCONNECT, addresses[i]);
+                fds[2 + i] = fds[2 + n - 1];
+                addresses[i] = addresses[n - 1];
+                n--;
+                i--;
+            }
+        }
+        if (fds[1].revents & POLLIN) {
+            struct sockaddr_in peer;
+            socklen_t len = sizeof peer;
+            int fd = accept(d->listener, (struct sockaddr *)&peer, &len);
+            if (fd < 0)
+                continue;
+            if (n == MAX_DEVICES) {
+                close(fd);
+                continue;
+            }
+            fds[2 + n].fd = fd;
+            fds[2 + n].events = POLLIN;
+            addresses[n] = peer.sin_addr.s_addr;
+            n++;
+            d->callback(DEVICE_CONNECT, peer.sin_addr.s_addr);
+        }
+    }
+    for (int i = 0; i < n; i++)
+        close(fds[2 + i].fd);
+    return NULL;
+}
+
+static int dccman_start(dccman_rec *d, int port)
+{
+    struct sockaddr_in addr;
+    int on = 1;
+
+    memset(&addr, 0, sizeof addr);
+    addr.sin_family = AF_INET;
+    addr.sin_port = htons((uint16_t)port);
+    addr.sin_addr.s_addr = htonl(INADDR_LOOPBACK);
+    d->listener = socket(AF_INET, SOCK_STREAM, 0);
+    if (d->listener < 0)
+        return 0;
+    setsockopt(d->listener, SOL_SOCKET, SO_REUSEADDR, &on, sizeof on);
+    if (bind(d->listener, (struct sockaddr *)&addr, sizeof addr) < 0 || listen(d->listener, 8) < 0
+        || pipe(d->wake) < 0) {
+        close(d->listener);
+        return 0;
+    }
+    if (pthread_create(&d->thread, NULL, dccman_listen, d) != 0) {
+        close(d->listener);
+        close(d->wake[0]);
+        close(d->wake[1]);
+        return 0;
+    }
+    return 1;
+}
+
+void *DccManNewCB(dccman_cb callback)
+{
+    dccman_rec *d = calloc(1, sizeof *d);
+    const char *setting = getenv("DSSCE_DEVICE_PORT");
+    int port = setting ? atoi(setting) : 0;
+
+    if (d == NULL)
+        return NULL;
+    d->callback = callback;
+    if (port > 0 && port < 65536)
+        d->running = dccman_start(d, port);
+    return d;
+}
+
+/* Native code cannot post window messages to a Mono window: this record delivers nothing. */
+void *DccManNew(void *hwnd)
+{
+    return calloc(1, sizeof(dccman_rec));
+}
+
+void DccManDelete(void *dccman)
+{
+    dccman_rec *d = dccman;
+    if (d && d->running) {
+        if (write(d->wake[1], "x", 1) < 0)
+            shutdown(d->listener, SHUT_RDWR);
+        pthread_join(d->thread, NULL);
+        close(d->listener);
+        close(d->wake[0]);
+        close(d->wake[1]);
+    }
+    free(d);
+}

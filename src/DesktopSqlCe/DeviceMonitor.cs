@@ -172,7 +172,9 @@ namespace Dallerex.DesktopSqlCe
 	/// </summary>
 	public enum DeviceMonitorMsg
 	{
-		None = 0
+		None = 0,
+		DeviceConnect = 1,
+		DeviceDisconnect = 2
 	}
 
 	public delegate void DeviceMonitorEventHandler(object sender, DeviceMonitorEventArgs e);

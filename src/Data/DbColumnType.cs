@@ -13,9 +13,8 @@ namespace Dallerex.Data
 	public class DbColumnType
 	{
 		/// <summary>
-		/// These four fields are the whole state; the SqlDbType and DbType setters reset long and
-		/// fixed before applying a new type, and the SqlTypeName setter resets only the argument
-		/// count.
+		/// These four fields are the whole state; the SqlDbType, DbType and SqlTypeName setters
+		/// reset long, fixed and the argument count before applying a new type.
 		/// </summary>
 		protected OleDbType m_type   = OleDbType.I4;
 		protected bool      m_bLong  = false;
@@ -75,14 +74,13 @@ namespace Dallerex.Data
 		/// <returns></returns>
 		public System.Data.OleDb.OleDbType GetStdOleDbType()
 		{
-			// The long flag wins over the fixed flag for BYTES and WSTR. Fixed BYTES still maps to
-			// VarBinary here, because the OleDb type has only the variable and long forms in this
-			// switch.
+			// The long flag wins over the fixed flag for BYTES and WSTR.
 			switch ( m_type )
 			{
 				case OleDbType.BOOL:			return System.Data.OleDb.OleDbType.Boolean;
 				case OleDbType.BYTES:			
 					if (m_bLong)					return System.Data.OleDb.OleDbType.LongVarBinary;
+					else if (m_bFixed)				return System.Data.OleDb.OleDbType.Binary;
 					else							return System.Data.OleDb.OleDbType.VarBinary;
 				case OleDbType.CY:				return System.Data.OleDb.OleDbType.Currency;
 				case OleDbType.DATE:			return System.Data.OleDb.OleDbType.Date;
@@ -208,25 +206,19 @@ namespace Dallerex.Data
 					case SqlDbType.Binary:			m_type = OleDbType.BYTES;		m_nArgs = 1; break;
 					case SqlDbType.Bit:				m_type = OleDbType.BOOL;		break;
 					case SqlDbType.DateTime:		m_type = OleDbType.DBTIMESTAMP;	break;
-					// Decimal leaves the argument count at zero here, unlike the DbType setter,
-					// which sets it to two.
-					case SqlDbType.Decimal:			m_type = OleDbType.NUMERIC;		break;
+					case SqlDbType.Decimal:			m_type = OleDbType.NUMERIC;		m_nArgs = 2; break;
 					case SqlDbType.Float:			m_type = OleDbType.R8;			break;
 					case SqlDbType.Image:			m_type = OleDbType.BYTES;		m_bLong = true; break;
 					case SqlDbType.Int:				m_type = OleDbType.I4;			break;
 					case SqlDbType.Money:			m_type = OleDbType.CY;			break;
-					// NChar sets the fixed flag to false, so reading SqlDbType back returns
-					// NVarChar rather than NChar.
-					case SqlDbType.NChar:			m_type = OleDbType.WSTR;		m_bFixed = false; m_nArgs = 1; break;
+					case SqlDbType.NChar:			m_type = OleDbType.WSTR;		m_nArgs = 1; break;
 					case SqlDbType.NText:			m_type = OleDbType.WSTR;		m_bFixed = false; m_bLong = true; break;
 					case SqlDbType.NVarChar:		m_type = OleDbType.WSTR;		m_bFixed = false; m_bLong = false; m_nArgs = 1; break;
 					case SqlDbType.Real:			m_type = OleDbType.R4;			break;
 					case SqlDbType.SmallInt:		m_type = OleDbType.I2;			break;
 					case SqlDbType.TinyInt:			m_type = OleDbType.UI1;			break;
 					case SqlDbType.UniqueIdentifier:m_type = OleDbType.GUID;		break;
-					// VarBinary is stored as long, so reading SqlDbType back returns Image rather
-					// than VarBinary.
-					case SqlDbType.VarBinary:		m_type = OleDbType.BYTES;		m_bLong = true; break;
+					case SqlDbType.VarBinary:		m_type = OleDbType.BYTES;		m_bFixed = false; m_nArgs = 1; break;
 					default: throw new System.ArgumentOutOfRangeException( "Invalid SqlDbType value: " + value );
 				}
 			}
@@ -327,13 +319,13 @@ namespace Dallerex.Data
 				}
 			}
 			// The value must be non-null, because ToLower is called on it; the match is
-			// case-insensitive. Only the argument count is reset, so the fixed and long flags
-			// carry over from the previous type unless the case sets them. For example, "nchar"
-			// after "ntext" keeps long set and still reads as "ntext".
+			// case-insensitive. The setter resets the same way as the other two.
 			set
 			{
 				string strTypeName = value.ToLower();
 					
+				m_bLong  = false;
+				m_bFixed = true;
 				m_nArgs = 0;
 
 				switch ( strTypeName )
@@ -350,8 +342,7 @@ namespace Dallerex.Data
 					case "money":				m_type = OleDbType.CY;		break;
 					case "nchar":				m_type = OleDbType.WSTR;	m_nArgs = 1; break;
 					case "ntext":				m_type = OleDbType.WSTR;	m_bLong = true; m_bFixed = false; break;
-					// numeric leaves the argument count at zero here, unlike the constructor.
-					case "numeric":				m_type = OleDbType.NUMERIC;	break;
+					case "numeric":				m_type = OleDbType.NUMERIC;	m_nArgs = 2; break;
 					case "nvarchar":			m_type = OleDbType.WSTR;	m_bFixed = false; m_nArgs = 1; break;
 					case "smallint":			m_type = OleDbType.I2;		break;
 					case "varbinary":			m_type = OleDbType.BYTES;	m_bFixed = false; m_nArgs = 1; break;

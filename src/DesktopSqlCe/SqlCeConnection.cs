@@ -248,9 +248,9 @@ namespace Dallerex.DesktopSqlCe
 			}
 
             strValue = Extract("ssce:encrypt database", str);
-            // The value keeps its original case, so only the exact text true turns encryption on.
+            // The value is compared without case, so True and TRUE turn encryption on too.
             if (strValue.Length > 0)
-                m_db.Encrypted = strValue == "true";
+                m_db.Encrypted = strValue.ToLower() == "true";
 
             // Giving an IP switches the connection from RAPI to a socket.
             strValue = Extract("dssce:ip", str);
@@ -278,7 +278,7 @@ namespace Dallerex.DesktopSqlCe
             if (strValue.Length > 0)
             {
                 // Local also turns RAPI off, and Open tries local before the IP.
-                m_bLocal = (strValue == "true");
+                m_bLocal = (strValue.ToLower() == "true");
                 if (m_bLocal)
                     m_bUseRapi = false;
             }

@@ -423,6 +423,7 @@ namespace Dallerex.DesktopSqlCe
             List<string> listNames = new List<string>();
             string[] arrNames = null;
 
+            Select();
             m_pipe.Write(CommandCode.SchemaGetTables);
             if (m_pipe.WaitFor(CommandCode.SchemaTableList))
             {

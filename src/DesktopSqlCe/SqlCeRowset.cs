@@ -851,8 +851,9 @@ namespace Dallerex.DesktopSqlCe
 				case Dallerex.Data.OleDbType.UI4:
 					return BitConverter.ToInt32(arrbytes, 0);
 				case Dallerex.Data.OleDbType.I2:
-				case Dallerex.Data.OleDbType.UI2:
 					return BitConverter.ToInt16(arrbytes, 0);
+				case Dallerex.Data.OleDbType.UI2:
+					return BitConverter.ToUInt16(arrbytes, 0);
 				case Dallerex.Data.OleDbType.UI1:
 					return arrbytes[0];
 				default:

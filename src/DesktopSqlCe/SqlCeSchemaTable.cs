@@ -48,9 +48,9 @@ namespace Dallerex.DesktopSqlCe
                 row[9] = column.Type.Type;
                 row[10] = column.IsNullable;
                 row[11] = column.Type.SqlDbType;
-                row[12] = column.Identity;
-                row[13] = column.IsRowVersion;
-                row[14] = column.IsLong;
+                row[14] = column.Identity;
+                row[16] = column.IsRowVersion;
+                row[17] = column.IsLong;
                 m_dataTable.Rows.Add(row);
             }
             m_dataTable.EndLoadData();
@@ -138,7 +138,7 @@ namespace Dallerex.DesktopSqlCe
                     // column inside a composite key is not unique on its own.
                     if (column.PrimaryKey)
                     {
-                        SqlCeIndex primaryKey = table.Indexes.GetPrimaryKey();
+                        SqlCeIndex primaryKey = table.PrimaryKey;
                         if (primaryKey != null && primaryKey.Columns.Count == 1)
                             row[5] = true;
                     }

@@ -124,6 +124,12 @@ namespace Dallerex.DesktopSqlCe.Tests
 			Assert.Equal(new byte[] { 1, 2 }, image.GetBytes());
 			image.Size = 0;
 			Assert.Equal(new byte[] { 1, 2, 3 }, image.GetBytes());
+
+			text.Value = null;
+			Assert.Empty(text.GetBytes());
+			image.Size = 2;
+			image.Value = DBNull.Value;
+			Assert.Empty(image.GetBytes());
 		}
 
 		[Fact]
@@ -139,6 +145,11 @@ namespace Dallerex.DesktopSqlCe.Tests
 			byte[] numeric = SqlCeConvert.GetBytes(-12.5m, OleDbType.NUMERIC);
 			Assert.Equal(19, numeric.Length);
 			Assert.Equal(new byte[] { 3, 1, 0, 125, 0 }, new byte[] { numeric[0], numeric[1], numeric[2], numeric[3], numeric[4] });
+
+			byte[] dec = SqlCeConvert.GetBytes(-12.5m, OleDbType.DECIMAL);
+			Assert.Equal(16, dec.Length);
+			Assert.Equal(new byte[] { 0, 0, 1, 0x80 }, new byte[] { dec[0], dec[1], dec[2], dec[3] });
+			Assert.Equal(125L, BitConverter.ToInt64(dec, 8));
 
 			Assert.Equal(123450L, BitConverter.ToInt64(SqlCeConvert.GetBytes(12.345m, OleDbType.CY), 0));
 			Assert.Equal(123450L, BitConverter.ToInt64(SqlCeConvert.GetBytes(12.345, OleDbType.CY), 0));

@@ -57,9 +57,16 @@ namespace Dallerex.DesktopSqlCe
         /// <param name="d">decimal</param>
         public static byte[] GetBytes(decimal d)
         {
-            // BinData carries only the magnitude; the sign and scale are not in these bytes.
-            SqlDecimal sql = new SqlDecimal(d);
-            return sql.BinData;
+            // The DECIMAL layout that SqlCeRowset.GetDecimal reads: scale in byte 2, sign in byte
+            // 3 (0x80 for negative), the high 32 bits at offset 4, and the low and middle 32 bits
+            // at offsets 8 and 12. These are the four words of decimal.GetBits, flags first.
+            int[] bits = decimal.GetBits(d);
+            byte[] data = new byte[16];
+            BitConverter.GetBytes(bits[3]).CopyTo(data, 0);
+            BitConverter.GetBytes(bits[2]).CopyTo(data, 4);
+            BitConverter.GetBytes(bits[0]).CopyTo(data, 8);
+            BitConverter.GetBytes(bits[1]).CopyTo(data, 12);
+            return data;
         }
 
         /// <summary>

@@ -130,6 +130,10 @@ namespace Dallerex.DesktopSqlCe
 		/// <returns>Byte array value.</returns>
 		public byte[]GetBytes()
 		{
+			// Null and DBNull.Value pass ValidateParameterValue; they have no bytes to send.
+			if (m_objVal == null || m_objVal == DBNull.Value)
+				return new byte[0];
+
 			// Only WSTR and BYTES values with a positive size are cut to size here; every other
 			// type, and any size of zero or less, goes straight to SqlCeConvert.GetBytes.
 			if (m_type.OleDbType == Data.OleDbType.WSTR)
@@ -160,8 +164,6 @@ namespace Dallerex.DesktopSqlCe
 					}
 				}
 
-			// Null and DBNull.Value pass ValidateParameterValue, so this conversion must cope with
-			// them.
 			return SqlCeConvert.GetBytes(m_objVal, m_type.OleDbType);
 		}
 

@@ -103,10 +103,18 @@ namespace Dallerex.DesktopSqlCe.Tests
 			SqlCeIndex index = new SqlCeIndex(m_orders, first, 0);
 			index.Columns.Add(new SqlCeIndexColumn(index, first, 0));
 			index.Columns.Add(new SqlCeIndexColumn(index, IndexRecord("IX_Name", true, false, "Code", 2), 0));
-			Assert.Equal("CREATE UNIQUE INDEX \"IX_Name\" ON \"Orders\" (\"Name\" ASC, \"Code\" DESC)", index.CreateCommand);
-			Assert.Equal("CREATE UNIQUE INDEX [IX_Name] ON [Orders] ([Name] ASC, [Code] DESC)",
+			index.Columns.Add(new SqlCeIndexColumn(index, "CustId"));
+			Assert.Equal("CREATE UNIQUE INDEX \"IX_Name\" ON \"Orders\" (\"Name\" ASC, \"Code\" DESC, \"CustId\" ASC)",
+				index.CreateCommand);
+			Assert.Equal("CREATE UNIQUE INDEX [IX_Name] ON [Orders] ([Name] ASC, [Code] DESC, [CustId] ASC)",
 				index.GetCreateCommand((ColumnDelimiter)1));
 			Assert.Equal("DROP INDEX \"Orders\".\"IX_Name\"", index.DropCommand);
+
+			index.Columns[1] = new SqlCeIndexColumn(index, "Amount");
+			Assert.False(index.Columns.Contains("Code"));
+			Assert.Same(index.Columns[1], index.Columns["Amount"]);
+			Assert.Throws<ArgumentException>(() => index.Columns[0] = new SqlCeIndexColumn(index, "CustId"));
+			Assert.Same(index.Columns[2], index.Columns["CustId"]);
 		}
 
 		[Fact]
@@ -127,6 +135,11 @@ namespace Dallerex.DesktopSqlCe.Tests
 			Assert.Equal("ALTER TABLE [Orders] ADD CONSTRAINT [FK_Cust] FOREIGN KEY ([CustId]) " +
 				"REFERENCES [Customers] ([Id]) ON UPDATE NO ACTION ON DELETE CASCADE", fk.GetCreateCommand((ColumnDelimiter)1));
 			Assert.Equal("ALTER TABLE \"Orders\" DROP CONSTRAINT \"FK_Cust\"", fk.DropCommand);
+
+			Text(data, 258, "Regions\0\0");
+			SqlCeForeignKey later = new SqlCeForeignKey(m_orders, data, 0);
+			Assert.Null(later.RefTable);
+			Assert.Contains("REFERENCES \"Regions\" ()", later.CreateCommand);
 		}
 
 		[Fact]

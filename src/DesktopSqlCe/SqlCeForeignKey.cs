@@ -11,6 +11,7 @@ namespace Dallerex.DesktopSqlCe
     {
         private SqlCeTable m_tableFk;
         private SqlCeTable m_tablePk;
+        private string m_strTablePk;
         private string m_strName;
         private string m_strUpdate;
         private string m_strDelete;
@@ -43,6 +44,7 @@ namespace Dallerex.DesktopSqlCe
             m_strName = SqlCeConvert.GetString(data, i, 256);
             i += 258;
             strTablePk = SqlCeConvert.GetString(data, i, 256);
+            m_strTablePk = strTablePk;
             i += 258;
 
             //Skip the next field
@@ -204,8 +206,8 @@ namespace Dallerex.DesktopSqlCe
             }
 
             sb.Append(") REFERENCES ").Append(strLeft);
-            // Requires RefTable to be set, because the name is read from it.
-            sb.Append(m_tablePk.Name).Append(strRight);
+            // Without RefTable, the name read from the record stands in.
+            sb.Append(m_tablePk != null ? m_tablePk.Name : m_strTablePk).Append(strRight);
             sb.Append(" (");
 
             for (i = 0; i < m_arrPkColumns.Count; i++)

@@ -32,7 +32,7 @@ namespace Dallerex.DesktopSqlCe
         /// <param name="strColumnName">Name of a column in the table.</param>
         public SqlCeIndexColumn(
             SqlCeIndex index, string strColumnName )
-            : this(index, strColumnName, Collation.NoncaseInsensitive )
+            : this(index, strColumnName, Collation.ASC )
         {
         }
         /// <summary>
@@ -102,7 +102,7 @@ namespace Dallerex.DesktopSqlCe
         /// </summary>
         public Collation Collation
         {
-            // The two-argument constructor supplies NoncaseInsensitive as the collation.
+            // The two-argument constructor supplies ASC as the collation.
             get { return m_nCollation; }
         }
 }
@@ -113,7 +113,6 @@ namespace Dallerex.DesktopSqlCe
     /// </summary>
     public enum Collation
     {
-        NoncaseInsensitive = 0,
         ASC = 1
     }
 }

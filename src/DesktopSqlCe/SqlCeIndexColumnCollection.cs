@@ -58,7 +58,14 @@ namespace Dallerex.DesktopSqlCe
 			set
 			{
 				string strIdx = value.Name.ToLower();
-				m_mapIndex[strIdx] = iIndex;
+				string strOld = this[iIndex].Name.ToLower();
+				// The old name leaves the map. Like Add, a name held at another position throws
+				// before anything changes.
+				if (strIdx != strOld)
+				{
+					m_mapIndex.Add(strIdx, iIndex);
+					m_mapIndex.Remove(strOld);
+				}
 				m_arrColumn[iIndex] = value;
 			}
 		}
@@ -80,7 +87,7 @@ namespace Dallerex.DesktopSqlCe
 			{
 				string strIdx = strColName.ToLower();
 				int iCol = (int) m_mapIndex[strIdx];
-				m_arrColumn[iCol] = value;
+				this[iCol] = value;
 			}
 		}
 

@@ -27,9 +27,8 @@ namespace Dallerex.DesktopSqlCe
         /// <param name="nRepair">Repair options</param>
         public void Repair(string strSource, string strDest, SqlCeRepairOption nRepair)
         { 
-            // A zero result is reported as a timeout. After that, reply code 31 carries an error,
-            // 10 means success and any other code throws. If WaitForAny returns false, the method
-            // returns without error.
+            // A zero result, or no reply to wait for, is reported as a timeout. After that, reply
+            // code 31 carries an error, 10 means success and any other code throws.
             if (SqlCeApi.RepairDatabase3(m_pipe.PipePtr, strSource, strDest, (int)nRepair) != 0)
             {
                 if (m_pipe.WaitForAny())
@@ -49,6 +48,8 @@ namespace Dallerex.DesktopSqlCe
                         }
                     }
                 }
+                else
+                    throw new PipeException("Timeout waiting for server reply.");
             }
             else
             {
@@ -86,6 +87,8 @@ namespace Dallerex.DesktopSqlCe
                         }
                     }
                 }
+                else
+                    throw new PipeException("Timeout waiting for server reply.");
             }
             else
             {

@@ -24,7 +24,7 @@ namespace Dallerex.DesktopSqlCe
         public event SqlCeTableCopyEventHandler Progress
         {
             // Both accessors lock the instance, so handlers can be added or removed from another
-            // thread while a copy runs. The copy loop reads the delegate field without that lock.
+            // thread while a copy runs. The copy loop reads the delegate field once per message.
             [MethodImpl(MethodImplOptions.Synchronized)]
             add { p = (SqlCeTableCopyEventHandler) Delegate.Combine(p, value); }
             [MethodImpl(MethodImplOptions.Synchronized)]
@@ -43,6 +43,10 @@ namespace Dallerex.DesktopSqlCe
         /// Represents the server pipe
         /// </summary>
         Pipe m_pipe = null;
+        /// <summary>
+        /// The error that ended a copy begun with BeginCopy
+        /// </summary>
+        Exception m_exception = null;
 
         public SqlCeTableCopy()
         {
@@ -66,6 +70,14 @@ namespace Dallerex.DesktopSqlCe
         {
             get { return m_xfer.strTableTgt; }
             set { m_xfer.strTableTgt = value; }
+        }
+        /// <summary>
+        /// Gets the error that ended the last copy begun with BeginCopy, or null. It is set once
+        /// the copy thread has caught it, just after the Error progress event.
+        /// </summary>
+        public Exception Exception
+        {
+            get { return m_exception; }
         }
         /// <summary>
         /// Adds a column map
@@ -93,10 +105,16 @@ namespace Dallerex.DesktopSqlCe
         public void BeginCopy(Pipe pipe)
         {
             // The thread is created first but started only after TableTransfer succeeds. On
-            // failure the exception leaves it unstarted, and no Progress event is raised.
-            ThreadStart start = new ThreadStart(CopyThread);
+            // failure the exception leaves it unstarted, and no Progress event is raised. An
+            // error on the thread is kept in Exception, where the caller can read it.
+            ThreadStart start = delegate
+            {
+                try { CopyThread(); }
+                catch (Exception exc) { m_exception = exc; }
+            };
             Thread thread = new Thread(start);
             m_pipe = pipe;
+            m_exception = null;
             // Call transfer API to find out which columns map
             if (!SqlCeApi.TableTransfer(pipe.PipePtr, ref m_xfer, m_arrMap))
                 throw new PipeException("TransferTable failed.");
@@ -132,6 +150,8 @@ namespace Dallerex.DesktopSqlCe
                 {
                     // Get the message
                     PipeMessage msg = m_pipe.GetMessage();
+                    // Read once, so a handler removed meanwhile on another thread cannot null it.
+                    SqlCeTableCopyEventHandler progress = p;
                     // Get the command
                     CommandCode cmd = (CommandCode) msg.Code;
                     // Check command
@@ -141,20 +161,20 @@ namespace Dallerex.DesktopSqlCe
                             bLoop = false;
                             // Handlers run on whichever thread runs this loop: the "CopyTable"
                             // thread for BeginCopy, or the caller's thread for Copy.
-                            if (p != null)
-                                p(this, new SqlCeTableCopyEventArgs(TableCopyStatus.Done));
+                            if (progress != null)
+                                progress(this, new SqlCeTableCopyEventArgs(TableCopyStatus.Done));
                             break;
                         case CommandCode.Fail:
                             bLoop = false;
-                            if (p != null)
-                                p(this, new SqlCeTableCopyEventArgs(TableCopyStatus.Error));
+                            if (progress != null)
+                                progress(this, new SqlCeTableCopyEventArgs(TableCopyStatus.Error));
                             // The Error event is raised before ThrowException, so subscribers hear
                             // of the failure even when no exception follows.
                             ThrowException();
                             break;
                         case CommandCode.Progress:
-                            if (p != null)
-                                p(this, new SqlCeTableCopyEventArgs(TableCopyStatus.Progress));
+                            if (progress != null)
+                                progress(this, new SqlCeTableCopyEventArgs(TableCopyStatus.Progress));
                             break;
                     }
                 }

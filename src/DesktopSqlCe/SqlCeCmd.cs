@@ -215,10 +215,13 @@ namespace Dallerex.DesktopSqlCe
 			SqlCeApi.SqlCmdDelete(m_pSqlCmd);
 			m_pSqlCmd = IntPtr.Zero;
 			m_nRows = 0;
+			// The device error is read before the rowset is disposed, which releases it.
 			if (rowset.HResult < 0)
 			{
 				HResult hr = new HResult(rowset.HResult);
-				throw SqlCeException.FromDevice(hr, pipe);
+				SqlCeException exc = SqlCeException.FromDevice(hr, pipe);
+				rowset.Dispose();
+				throw exc;
 			}
 			return rowset;
 		}
@@ -262,15 +265,18 @@ namespace Dallerex.DesktopSqlCe
 			int ret = SqlCeApi.RowsetGetResult(pNativeRowset);
 			RowsetInfo info;
 			// A negative result is a device HResult. Index and row count are read only after
-			// success.
+			// success. Either way the native rowset is closed once it has been read.
 			if (ret < 0)
 			{
 				HResult hr = new HResult(ret);
-				throw SqlCeException.FromDevice(hr, pipe);
+				SqlCeException exc = SqlCeException.FromDevice(hr, pipe);
+				SqlCeApi.RowsetClose(pipe.PipePtr, pNativeRowset);
+				throw exc;
 			}
 			SqlCeApi.RowsetGetInfo(pNativeRowset, out info);
 			m_iIndex = info.iIndex;
 			m_nRows = SqlCeApi.GetRowCount(pNativeRowset);
+			SqlCeApi.RowsetClose(pipe.PipePtr, pNativeRowset);
 			SqlCeApi.SqlCmdDelete(m_pSqlCmd);
 			m_pSqlCmd = IntPtr.Zero;
 
@@ -284,11 +290,16 @@ namespace Dallerex.DesktopSqlCe
 		}
 
 		/// <summary>
-		/// Nothing is held on the device until an index exists. With a closed pipe the index is
-		/// simply forgotten.
+		/// A native command left by a failed run is freed. Nothing is held on the device until
+		/// an index exists. With a closed pipe the index is simply forgotten.
 		/// </summary>
 		void Dispose(bool bDisposing)
 		{
+			if (m_pSqlCmd != IntPtr.Zero)
+			{
+				SqlCeApi.SqlCmdDelete(m_pSqlCmd);
+				m_pSqlCmd = IntPtr.Zero;
+			}
 			if (m_iIndex == -1)
 				return;
 			Pipe pipe = m_db.GetPipe();

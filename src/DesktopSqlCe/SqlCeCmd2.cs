@@ -198,7 +198,10 @@ namespace Dallerex.DesktopSqlCe
 				}
 			}
 
-			switch (SqlCeApi.SqlCeParamListSet(pipe.PipePtr, pParams))
+			// The native list is deleted once it is sent, before any failure is thrown.
+			int ret = SqlCeApi.SqlCeParamListSet(pipe.PipePtr, pParams);
+			SqlCeApi.SqlCeParamListDelete(pParams);
+			switch (ret)
 			{
 			case 0:
 				break;
@@ -209,8 +212,6 @@ namespace Dallerex.DesktopSqlCe
 			case -101:
 				throw new PipeException("Time out waiting for reply from server.");
 			}
-
-			SqlCeApi.SqlCeParamListDelete(pParams);
 		}
 
 		void PrepareCommand()
@@ -329,7 +330,9 @@ namespace Dallerex.DesktopSqlCe
 			if (rowset.HResult < 0)
 			{
 				HResult hr = new HResult(rowset.HResult);
-				throw SqlCeException.FromDevice(hr, pipe);
+				SqlCeException exc = SqlCeException.FromDevice(hr, pipe);
+				rowset.Dispose();
+				throw exc;
 			}
 			return rowset;
 		}

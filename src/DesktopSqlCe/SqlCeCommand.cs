@@ -202,10 +202,12 @@ namespace Dallerex.DesktopSqlCe
 			SqlCeRowset rowset = m_cmd.ExecuteQuery();
 			object value = null;
 
-			// A negative HRESULT is a failure and is thrown before any row is read.
+			// A negative HRESULT is a failure and is thrown before any row is read, once the
+			// rowset is disposed.
 			if (rowset.HResult < 0) 
 			{
 				HResult hr = new HResult(rowset.HResult);
+				rowset.Dispose();
 				throw new InvalidOperationException(hr.ToString());
 			}
 

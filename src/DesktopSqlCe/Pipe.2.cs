@@ -21,8 +21,9 @@ namespace Dallerex.DesktopSqlCe
 		protected IntPtr		m_pPipe				= IntPtr.Zero;
 		protected ProductLicense m_license			= null;
 		/// <summary>
-		/// -1 means no server has been acknowledged yet. SelectServer skips the native call when
-		/// the index matches this value, so the first real selection always reaches the device.
+		/// -1 means no server has been acknowledged on this connection yet; Close resets it.
+		/// SelectServer skips the native call when the index matches this value, so the first
+		/// real selection always reaches the device.
 		/// </summary>
 		protected int			m_iServer			= -1; // Unknown.
 		/// <summary>
@@ -496,10 +497,13 @@ namespace Dallerex.DesktopSqlCe
 			// Close calls succeed.
 			if (IsOpen)
 			{
-				// The cached server version is dropped only when the native close succeeds. On
-				// failure it stays and false is returned.
+				// The cached server version and server index are dropped only when the native close
+				// succeeds. On failure they stay and false is returned.
 				if (SqlCeApi.PipeClose(m_pPipe) == true)
+				{
 					m_pipeServerVersion = null;				// Flush cached version information.
+					m_iServer = -1;							// The next connection selects its server again.
+				}
 				else
 					return false;							// Failure.
 			}

@@ -442,9 +442,8 @@ namespace Dallerex.DesktopSqlCe
             if (m_bIsWrapper)
                 return;
 
-            // Dispose closes only when the database is open; an open pipe with a closed database
-            // stays open.
-            if (m_db.IsOpen)
+            // Dispose closes an open pipe, and the database on it if that is open too.
+            if (m_pipe.IsOpen)
                 Close();
         }
         #endregion

@@ -113,8 +113,10 @@ namespace Dallerex.DesktopSqlCe
             // This guard makes a second Dispose do nothing.
             if (m_bIsDisposed)
                 return;
-            // Close comes before the delete because Close queries and uses m_pDb.
-            Close();
+            // Close comes before the delete because Close queries and uses m_pDb. The finalizer
+            // skips it: the pipe may be finalized already, and Closed must not fire there.
+            if (bDisposing)
+                Close();
             SqlCeApi.SqlCeDbDelete(m_pDb);
             m_pDb = IntPtr.Zero;
             m_bIsDisposed = true;
@@ -481,51 +483,56 @@ namespace Dallerex.DesktopSqlCe
             // foreign keys, indexes and unique constraints, and the primary key last, since
             // referencing keys depend on it.
             SqlCeCmd cmd = new SqlCeCmd(this);
-
-            // Drop the foreign keys of other tables that refer to this one
-            foreach (SqlCeTable other in m_arrTables)
+            try
             {
-                if (other != table)
+                // Drop the foreign keys of other tables that refer to this one
+                foreach (SqlCeTable other in m_arrTables)
                 {
-                    // Another table's schema is loaded if it has no columns yet, so its foreign
-                    // keys can be checked.
-                    if (other.Columns.Count == 0)
-                        other.LoadSchema();
-                    foreach (SqlCeForeignKey foreignKey in other.ForeignKeys)
+                    if (other != table)
                     {
-                        if (foreignKey.RefTable == table)
+                        // Another table's schema is loaded if it has no columns yet, so its foreign
+                        // keys can be checked.
+                        if (other.Columns.Count == 0)
+                            other.LoadSchema();
+                        foreach (SqlCeForeignKey foreignKey in other.ForeignKeys)
                         {
-                            cmd.CommandText = foreignKey.DropCommand;
-                            cmd.Execute();
+                            if (foreignKey.RefTable == table)
+                            {
+                                cmd.CommandText = foreignKey.DropCommand;
+                                cmd.Execute();
+                            }
                         }
                     }
                 }
+                // Drop the table's own foreign keys
+                foreach (SqlCeForeignKey foreignKey in table.ForeignKeys)
+                {
+                    cmd.CommandText = foreignKey.DropCommand;
+                    cmd.Execute();
+                }
+                // Drop the indexes
+                foreach (SqlCeIndex index in table.Indexes)
+                {
+                    cmd.CommandText = index.DropCommand;
+                    cmd.Execute();
+                }
+                // Drop the unique constraints
+                foreach (SqlCeIndex index in table.UniqueConstraints)
+                {
+                    cmd.CommandText = index.DropCommand;
+                    cmd.Execute();
+                }
+                // Drop the primary key
+                if (table.PrimaryKey != null)
+                {
+                    cmd.CommandText = table.PrimaryKey.DropCommand;
+                    cmd.Execute();
+                }
             }
-            // Drop the table's own foreign keys
-            foreach (SqlCeForeignKey foreignKey in table.ForeignKeys)
+            finally
             {
-                cmd.CommandText = foreignKey.DropCommand;
-                cmd.Execute();
+                cmd.Dispose();
             }
-            // Drop the indexes
-            foreach (SqlCeIndex index in table.Indexes)
-            {
-                cmd.CommandText = index.DropCommand;
-                cmd.Execute();
-            }
-            // Drop the unique constraints
-            foreach (SqlCeIndex index in table.UniqueConstraints)
-            {
-                cmd.CommandText = index.DropCommand;
-                cmd.Execute();
-            }
-            // Drop the primary key
-            if (table.PrimaryKey != null)
-            {
-                cmd.CommandText = table.PrimaryKey.DropCommand;
-                cmd.Execute();
-            }
-            cmd.Dispose();
         }
         /// <summary>
         /// Recreates the constraints and indexes that involve a table.
@@ -537,49 +544,54 @@ namespace Dallerex.DesktopSqlCe
             // anything that refers to it. The table objects must still list the dropped
             // constraints when this runs.
             SqlCeCmd cmd = new SqlCeCmd(this);
-
-            // Create the primary key
-            if (table.PrimaryKey != null)
+            try
             {
-                cmd.CommandText = table.PrimaryKey.CreateCommand;
-                cmd.Execute();
-            }
-            // Create the indexes
-            foreach (SqlCeIndex index in table.Indexes)
-            {
-                cmd.CommandText = index.CreateCommand;
-                cmd.Execute();
-            }
-            // Create the unique constraints
-            foreach (SqlCeIndex index in table.UniqueConstraints)
-            {
-                cmd.CommandText = index.CreateCommand;
-                cmd.Execute();
-            }
-            // Create the foreign keys of other tables that refer to this one
-            foreach (SqlCeTable other in m_arrTables)
-            {
-                if (other != table)
+                // Create the primary key
+                if (table.PrimaryKey != null)
                 {
-                    // Unlike DisconnectTable, this does not load other tables' schemas. Only
-                    // foreign keys already held by those table objects are recreated.
-                    foreach (SqlCeForeignKey foreignKey in other.ForeignKeys)
+                    cmd.CommandText = table.PrimaryKey.CreateCommand;
+                    cmd.Execute();
+                }
+                // Create the indexes
+                foreach (SqlCeIndex index in table.Indexes)
+                {
+                    cmd.CommandText = index.CreateCommand;
+                    cmd.Execute();
+                }
+                // Create the unique constraints
+                foreach (SqlCeIndex index in table.UniqueConstraints)
+                {
+                    cmd.CommandText = index.CreateCommand;
+                    cmd.Execute();
+                }
+                // Create the foreign keys of other tables that refer to this one
+                foreach (SqlCeTable other in m_arrTables)
+                {
+                    if (other != table)
                     {
-                        if (foreignKey.RefTable == table)
+                        // Unlike DisconnectTable, this does not load other tables' schemas. Only
+                        // foreign keys already held by those table objects are recreated.
+                        foreach (SqlCeForeignKey foreignKey in other.ForeignKeys)
                         {
-                            cmd.CommandText = foreignKey.CreateCommand;
-                            cmd.Execute();
+                            if (foreignKey.RefTable == table)
+                            {
+                                cmd.CommandText = foreignKey.CreateCommand;
+                                cmd.Execute();
+                            }
                         }
                     }
                 }
+                // Create the table's own foreign keys
+                foreach (SqlCeForeignKey foreignKey in table.ForeignKeys)
+                {
+                    cmd.CommandText = foreignKey.CreateCommand;
+                    cmd.Execute();
+                }
             }
-            // Create the table's own foreign keys
-            foreach (SqlCeForeignKey foreignKey in table.ForeignKeys)
+            finally
             {
-                cmd.CommandText = foreignKey.CreateCommand;
-                cmd.Execute();
+                cmd.Dispose();
             }
-            cmd.Dispose();
         }
         /// <summary>
         /// Starts tracking changes.

@@ -48,7 +48,7 @@ namespace Dallerex.DesktopSqlCe
 						m_arrFileInfo[i].m_dwAttr = fileRec.dwAttr;
 						// ftLastWrite is read as a Windows file time and converted to local time.
 						m_arrFileInfo[i].m_dtLastWrite = DateTime.FromFileTime(fileRec.ftLastWrite);
-						m_arrFileInfo[i].m_ulFileSize = fileRec.dwFileSizeHi + fileRec.dwFileSizeLo;
+						m_arrFileInfo[i].m_ulFileSize = ((ulong)fileRec.dwFileSizeHi << 32) + fileRec.dwFileSizeLo;
 					}
 				}
 			}

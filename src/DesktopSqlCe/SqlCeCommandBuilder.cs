@@ -46,7 +46,7 @@ namespace Dallerex.DesktopSqlCe
 					if (oldVal != null)
 					{
 						// Unhooks the handler from the old adapter. The base setter then calls
-						// SetRowUpdatingHandler for the new adapter.
+						// SetRowUpdatingHandler for the old adapter, which is skipped, and the new.
 						oldVal.RowUpdating -= m_rowUpdatingEventHandler;
 						m_rowUpdatingEventHandler = null;
 					}
@@ -105,7 +105,8 @@ namespace Dallerex.DesktopSqlCe
 		protected override void SetRowUpdatingHandler(DbDataAdapter adapter)
 		{
 			SqlCeDataAdapter da = adapter as SqlCeDataAdapter;
-			if (da != null)
+			// The base setter hands over the adapter being replaced as well; it is not hooked again.
+			if (da != null && da != base.DataAdapter)
 			{
 				m_rowUpdatingEventHandler = new SqlCeRowUpdatingEventHandler(SqlCeRowUpdatingHandler);
 				da.RowUpdating += m_rowUpdatingEventHandler;

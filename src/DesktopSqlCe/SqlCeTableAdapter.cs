@@ -53,7 +53,7 @@ namespace Dallerex.DesktopSqlCe
 						iRow++;
 
 						RowsetToDataRow(m_rowset, arrRow);
-						dataTable.LoadDataRow(arrRow, true);
+						LoadDataRow(dataTable, arrRow);
 					}
 
 					if (m_rowLoaded != null)
@@ -96,7 +96,7 @@ namespace Dallerex.DesktopSqlCe
 				iRow++;
 
 				RowsetToDataRow(m_rowset, dataRow);
-				dataTable.LoadDataRow(dataRow, true);
+				LoadDataRow(dataTable, dataRow);
 
 				if (m_rowLoaded != null)
 					m_rowLoaded(this, new SqlCeRowLoadedEventArgs(iRow, m_nTotalRows));
@@ -129,7 +129,7 @@ namespace Dallerex.DesktopSqlCe
 				iRow++;
 
 				RowsetToDataRow(m_rowset, arrRow);
-				dataTable.LoadDataRow(arrRow, true);
+				LoadDataRow(dataTable, arrRow);
 
 				if (m_rowLoaded != null)
 				{
@@ -301,8 +301,8 @@ namespace Dallerex.DesktopSqlCe
 				// The rowset is opened once and kept for later Fill and Update calls until
 				// Dispose.
 				m_rowset = m_table.Open(strIndex);
-				nColCount = m_rowset.Columns.Count;
 			}
+			nColCount = m_rowset.Columns.Count;
 
 			// The table schema is loaded lazily, only while no columns are known.
 			if (m_table.Columns.Count == 0)
@@ -488,31 +488,33 @@ namespace Dallerex.DesktopSqlCe
 
 				case DataRowAction.Change:
 					// The device row is located by the bookmark in column 0 of the current
-					// version.
-					m_rowset.MoveToBookmark(Convert.ToUInt32(row[0]));
-					
-					m_rowset.PrepareRow();
-					DataRowToRowset(row, action, m_rowset);
-					if (m_rowset.Update())
+					// version. As with Delete, if the bookmark is not found, nothing is sent and
+					// the row stays Modified.
+					if (m_rowset.MoveToBookmark(Convert.ToUInt32(row[0])))
 					{
-						if (m_nUpdateMode == SqlCeTableAdapterUpdateMode.RoundTrip)
+						m_rowset.PrepareRow();
+						DataRowToRowset(row, action, m_rowset);
+						if (m_rowset.Update())
 						{
-							m_rowset.GetRowData();
-							RowsetToDataRow(m_rowset, row);
+							if (m_nUpdateMode == SqlCeTableAdapterUpdateMode.RoundTrip)
+							{
+								m_rowset.GetRowData();
+								RowsetToDataRow(m_rowset, row);
+							}
+
+							row.AcceptChanges();
 						}
-
-						row.AcceptChanges();
-					}
-					else
-					{
-						ceException = SqlCeException.FromDevice(m_db.GetPipe());
-
-						if (m_bRejectChangesOnUpdate)
-							row.RejectChanges();
 						else
-							row.RowError = ceException.Message;
+						{
+							ceException = SqlCeException.FromDevice(m_db.GetPipe());
 
-						throw ceException;
+							if (m_bRejectChangesOnUpdate)
+								row.RejectChanges();
+							else
+								row.RowError = ceException.Message;
+
+							throw ceException;
+						}
 					}
 
 					break;
@@ -739,6 +741,8 @@ namespace Dallerex.DesktopSqlCe
 						row[iLoop] = rowset.GetBoolean(iLoop);
 						break;
 
+					case OleDbType.DATE:
+					case OleDbType.DBTIME:
 					case OleDbType.DBTIMESTAMP:
 						row[iLoop] = rowset.GetDateTime(iLoop);
 						break;
@@ -822,6 +826,8 @@ namespace Dallerex.DesktopSqlCe
 						row[iLoop] = rowset.GetBoolean(iLoop);
 						break;
 
+					case OleDbType.DATE:
+					case OleDbType.DBTIME:
 					case OleDbType.DBTIMESTAMP:
 						row[iLoop] = rowset.GetDateTime(iLoop);
 						break;
@@ -851,6 +857,23 @@ namespace Dallerex.DesktopSqlCe
 						break;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Loads the rowset values of a row into the DataTable column of the same name. Columns
+		/// the table lacks, as MissingSchemaAction.Ignore leaves them, are passed over.
+		/// </summary>
+		private void LoadDataRow(DataTable dataTable, object[] arrRow)
+		{
+			object[] arrValues = new object[dataTable.Columns.Count];
+
+			for (int iLoop = 0; iLoop < arrRow.Length; iLoop++)
+			{
+				int iColumn = dataTable.Columns.IndexOf(m_rowset.Columns[iLoop].Name);
+				if (iColumn != -1)
+					arrValues[iColumn] = arrRow[iLoop];
+			}
+			dataTable.LoadDataRow(arrValues, true);
 		}
 
 		private DataColumn NewColumn(SqlCeColumn column)

@@ -505,8 +505,10 @@ namespace Dallerex.DesktopSqlCe
 		/// <param name="objVal">object: The value</param>
 		public void SetValue(int iColumn, object objVal)
 		{
-			// Only data-column positions 0 through nColumns - 1 are accepted.
-			if (iColumn < 0 || iColumn >= m_rowsetInfo.nColumns)
+			// iColumn is the native ordinal, as for the getters: without a bookmark, ordinal 1 is
+			// m_arrCol[0]. Only the ordinals of the nColumns data columns are accepted.
+			int offset = (HasBookmark ? 0 : 1);
+			if (iColumn < offset || iColumn - offset >= m_rowsetInfo.nColumns)
 				throw new ArgumentOutOfRangeException("iColumn", iColumn, "Column index out of range.");
 
 			// Both null and DBNull.Value store NULL by setting status 3. A zero return from the
@@ -518,7 +520,7 @@ namespace Dallerex.DesktopSqlCe
 			}
 			else
 			{
-				Dallerex.Data.OleDbType type = m_arrCol[iColumn].Type.OleDbType;
+				Dallerex.Data.OleDbType type = m_arrCol[iColumn - offset].Type.OleDbType;
 				// The value is converted to bytes for the column's declared type, so the object
 				// must be convertible to that type.
 				byte[] data = SqlCeConvert.GetBytes(objVal, type);
@@ -700,11 +702,12 @@ namespace Dallerex.DesktopSqlCe
 		{
 			int i;
 			int cColumnCount = 0;
-			// Fills ordinals from 0 up to the smaller of values.Length and the data column count,
-			// and returns how many entries were set.
+			// Fills entries from 0 up to the smaller of values.Length and the data column count,
+			// entry i from the ordinal of m_arrCol[i], and returns how many entries were set.
+			int offset = (HasBookmark ? 0 : 1);
 			for (i = 0; i < values.Length && i < m_rowsetInfo.nColumns; i++)
 			{
-				values[i] = GetValue(i) ;
+				values[i] = GetValue(i + offset) ;
 				cColumnCount++;
 			}
 			return cColumnCount;
@@ -1174,6 +1177,9 @@ namespace Dallerex.DesktopSqlCe
 			byte [] arrbytes = GetBytes(iColumn);
 			switch (type)
 			{
+				// DATE is an OLE Automation date, a double counting days from 1899-12-30.
+				case Dallerex.Data.OleDbType.DATE:
+					return DateTime.FromOADate(BitConverter.ToDouble(arrbytes, 0));
 				case Dallerex.Data.OleDbType.DBDATE:
 					// Fixed length column data with date portion only
 					return new DateTime(
@@ -1754,10 +1760,10 @@ namespace Dallerex.DesktopSqlCe
 
 				GetAllRows();
 			
-				// The result of LoadDataRow is discarded here, so setting Cancel in RowLoaded does
-				// not stop this loop.
+				// Setting Cancel in RowLoaded keeps the current row and stops the loop.
 				while (GetNextRow())
-					LoadDataRow(dt, ++iCurrentRow, nRowCount);
+					if (!LoadDataRow(dt, ++iCurrentRow, nRowCount))
+						break;
 
 				result = true;
 				if (RowLoaded != null)
@@ -1780,17 +1786,23 @@ namespace Dallerex.DesktopSqlCe
 			int hResult = 0;
 			IntPtr pRowset = SqlCeApi.GetSchemaRowset(pipe.PipePtr, m_pRowset, out hResult);
 			// The constructor reads the column info, so HResult reflects the schema rowset as it
-			// was opened. On success the child rowset is closed after loading.
+			// was opened. The child rowset is closed after loading, and on a failure too.
 			SqlCeRowset rs = new SqlCeRowset(m_db, pRowset);
-			if (rs.HResult >= 0)
+			try
 			{
-				DataTable dt = rs.BuildDataTable("");
-				rs.LoadDataTable(dt);
-				rs.Close();
-				return dt;
+				if (rs.HResult >= 0)
+				{
+					DataTable dt = rs.BuildDataTable("");
+					rs.LoadDataTable(dt);
+					return dt;
+				}
+				else
+					throw SqlCeException.FromDevice(pipe);
 			}
-			else
-				throw SqlCeException.FromDevice(pipe);
+			finally
+			{
+				rs.Close();
+			}
 		}
 
 		/// <summary>

@@ -194,6 +194,8 @@ namespace Dallerex.DesktopSqlCe
 								bRet = false;
 							}
 						}
+						else
+							bRet = false;	//	still past the end
 						break;
 				}
 			}
@@ -379,8 +381,10 @@ namespace Dallerex.DesktopSqlCe
 		
 		public override Type GetFieldType(int i)
 		{
-			if(m_mode == SqlCeDataReaderMode.Buffered)
-				return m_row[i].GetType();
+			// A buffered reader gives the type of the column of its table, which a null value
+			// does not show; before the first Read the rowset column gives it.
+			if(m_mode == SqlCeDataReaderMode.Buffered && m_dataTable != null)
+				return m_dataTable.Columns[i].DataType;
 			else
 			{
 				// With a bookmark, Columns holds one extra entry, so ordinal i maps to Columns[i +

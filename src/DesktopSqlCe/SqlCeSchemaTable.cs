@@ -85,7 +85,7 @@ namespace Dallerex.DesktopSqlCe
                     // together.
                     bool bIsLong = (nFlags & 0x80u) != 0;
                     bool bIsFixedLength = (nFlags & 0x10u) != 0;
-                    bool bIsNullable = (nFlags & 0x40u) != 0;
+                    bool bIsNullable = (nFlags & 0x20u) != 0;
                     bool bIsRowVersion = (nFlags & 0x200u) != 0;
                     bool bIsKey = (nFlags & 0x8000u) != 0;
                     SqlCeColumnType colType = new SqlCeColumnType(oleDbType, bIsFixedLength, bIsLong);

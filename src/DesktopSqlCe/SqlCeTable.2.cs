@@ -80,10 +80,14 @@ namespace Dallerex.DesktopSqlCe
 				throw SqlCeException.FromDevice(pipe);
 
 			SqlCeRowset	rowset = new SqlCeRowset(m_db, ptrHandle);
-			// The rowset is built before its HResult is checked; on failure it is not returned to
-			// the caller.
+			// The rowset is built before its HResult is checked; on failure it is disposed once
+			// the device error is read, and not returned to the caller.
 			if (rowset.HResult < 0)
-				throw SqlCeException.FromDevice(pipe);
+			{
+				SqlCeException exc = SqlCeException.FromDevice(pipe);
+				rowset.Dispose();
+				throw exc;
+			}
 
 			return rowset;
 		}
@@ -123,6 +127,7 @@ namespace Dallerex.DesktopSqlCe
 			if (rowset.HResult < 0)
 			{
 				m_exception = SqlCeException.FromDevice(pipe);
+				rowset.Dispose();
 				return null;
 			}
 

@@ -318,11 +318,11 @@ namespace Dallerex.Data
 					default: throw new System.InvalidOperationException( "Cannot convert to SQL type name: " + m_type );
 				}
 			}
-			// The value must be non-null, because ToLower is called on it; the match is
-			// case-insensitive. The setter resets the same way as the other two.
+			// The value must be non-null, because ToLowerInvariant is called on it; the match is
+			// case-insensitive in any culture. The setter resets the same way as the other two.
 			set
 			{
-				string strTypeName = value.ToLower();
+				string strTypeName = value.ToLowerInvariant();
 					
 				m_bLong  = false;
 				m_bFixed = true;

@@ -23,12 +23,14 @@ namespace Dallerex.Data
 
 		public void CopyTo(Array array, Int32 index)
 		{
-			// Only a DbError[] target is filled. Any other array type is ignored without an error.
+			// Any other array type takes the errors as objects, or throws if it cannot hold them.
 			if(array is DbError[])
 			{
 				DbError[] dbErrors = array as DbError[];
 				m_errors.CopyTo(dbErrors, index);
 			}
+			else
+				((ICollection) m_errors).CopyTo(array, index);
 		}
 
 		public Int32 Count

@@ -42,7 +42,7 @@ namespace Dallerex.DesktopSqlCe
 		{	
 			// strTypeName must be non-null. Spaces are dropped and any character outside the
 			// allowed set is discarded, so "nchar (10)" validates as "nchar(10)".
-			string			strWork = strTypeName.ToLower();
+			string			strWork = strTypeName.ToLowerInvariant();
 			string			strType;
 			StringBuilder	sb	= new StringBuilder();
 			char			ch;

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace Dallerex.DesktopSqlCe
 {
@@ -308,5 +309,18 @@ namespace Dallerex.DesktopSqlCe
 				SqlCeApi.SqlCmdDestroy(pipe.PipePtr, m_iIndex);
 			m_iIndex = -1;
 		}
+	}
+
+	/// <summary>
+	/// How SqlCeCmd asks the device to build a command.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
+	internal struct SQLCOMMAND
+	{
+		public bool bImmediate;
+		public bool bRowset;
+		public bool bPrepare;
+		public int iIndex;
+		public bool bHasText;
 	}
 }

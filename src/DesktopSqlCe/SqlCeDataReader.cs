@@ -523,4 +523,14 @@ namespace Dallerex.DesktopSqlCe
 		private DataRow m_row = null;
 		#endregion
 	}
+
+	/// <summary>
+	/// How a SqlCeDataReader fetches its rows.
+	/// </summary>
+	public enum SqlCeDataReaderMode
+	{
+		Row,
+		Bulk,
+		Buffered
+	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Text;
-using System.Runtime.InteropServices;
 using Dallerex.Data;
 
 namespace Dallerex.DesktopSqlCe
@@ -144,79 +143,5 @@ namespace Dallerex.DesktopSqlCe
 			}
 			return "";
 		}
-	}
-
-	/// <summary>
-	/// The result of opening a pipe.
-	/// </summary>
-	public enum PipeStatus
-	{
-		Ok = 0,
-		MissingDLL,
-		WrongDLLVersion,
-		OutOfMemory,
-		AlreadyConnected,
-		InstallFailed,
-		InvalidLicense,
-		InvalidPointer,
-		RapiInitFailed,
-		RapiInvokeFailed,
-		RapiTimeout,
-		StartFailed,
-		TcpIpInitializeFail,
-		TcpIpConnectFail,
-		TcpIpGetHostFail
-	}
-
-	/// <summary>
-	/// The codes of the messages that pass between the pipe and the device's server.
-	/// </summary>
-	public enum CommandCode
-	{
-		Ok = 10,
-		Fail = 11,
-		Progress = 12,
-		GetDeviceName = 20,
-		GetOleDbError = 30,
-		OleDbError = 31,
-		SchemaGetTables = 40,
-		SchemaTableList = 41,
-		SchemaTableInfo = 42,
-		BeginTransaction = 50,
-		Commit = 51,
-		Rollback = 52,
-		GetCommandParameterInfo = 60
-	}
-
-	public delegate void PipeTimeoutEventHandler(object sender, PipeTimeoutEventArgs e);
-	public delegate void PipeAbortEventHandler(object sender, PipeAbortEventArgs e);
-
-	/// <summary>
-	/// Native callbacks of the pipe.
-	/// </summary>
-	internal delegate int PipeTimeoutCallback(ref int dwTimeout);
-	internal delegate void PipeAbortCallback(int hr);
-
-	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
-	internal struct PIPEVERSION
-	{
-		public int nMajor;
-		public int nMinor;
-		public int nBuild;
-	}
-
-	/// <summary>
-	/// The Windows CE OSVERSIONINFO.
-	/// </summary>
-	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
-	public struct CEOSVERSIONINFO
-	{
-		public uint dwOSVersionInfoSize;
-		public uint dwMajorVersion;
-		public uint dwMinorVersion;
-		public uint dwBuildNumber;
-		public uint dwPlatformId;
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=128)]
-		public string szCSDVersion;
 	}
 }

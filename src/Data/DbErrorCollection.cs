@@ -62,7 +62,7 @@ namespace Dallerex.Data
 
 		public IEnumerator GetEnumerator()
 		{
-			return (IEnumerator) m_errors.GetEnumerator();
+			return m_errors.GetEnumerator();
 		}
 		#endregion
 

@@ -18,15 +18,14 @@ namespace Dallerex.DesktopSqlCe
 			SqlCeCommand selectCommand
 			)
 		{
-			base.SelectCommand = (SqlCeCommand)selectCommand;
+			base.SelectCommand = selectCommand;
 		}
 
 		public SqlCeDataAdapter(
 			string strSelect,
 			SqlCeConnection connection)
 		{
-			base.SelectCommand = (SqlCeCommand)
-				new SqlCeCommand(strSelect, connection);
+			base.SelectCommand = new SqlCeCommand(strSelect, connection);
 		}
 
 		/// <summary>
@@ -38,8 +37,7 @@ namespace Dallerex.DesktopSqlCe
 			string strConnection)
 		{
 			SqlCeConnection conn = new SqlCeConnection(strConnection);
-			base.SelectCommand = (SqlCeCommand)
-				new SqlCeCommand(strSelect, conn);
+			base.SelectCommand = new SqlCeCommand(strSelect, conn);
 		}
 
 		~SqlCeDataAdapter()
@@ -71,7 +69,7 @@ namespace Dallerex.DesktopSqlCe
 			}
 			set
 			{
-				base.InsertCommand = (SqlCeCommand)value;
+				base.InsertCommand = value;
 			}
 		}
 
@@ -83,7 +81,7 @@ namespace Dallerex.DesktopSqlCe
 			}
 			set
 			{
-				base.UpdateCommand = (SqlCeCommand)value;
+				base.UpdateCommand = value;
 			}
 		}
 
@@ -95,7 +93,7 @@ namespace Dallerex.DesktopSqlCe
 			}
 			set
 			{
-				base.DeleteCommand = (SqlCeCommand)value;
+				base.DeleteCommand = value;
 			}
 		}
 

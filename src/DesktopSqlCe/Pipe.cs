@@ -675,7 +675,7 @@ namespace Dallerex.DesktopSqlCe
 
 			// Code 0 asks the native side to return on any command or error rather than a specific
 			// code.
-			int m = SqlCeApi.PipeWaitFor(m_pPipe, (int)0);
+			int m = SqlCeApi.PipeWaitFor(m_pPipe, 0);
 
 			if (m == 0)
 				return false;

@@ -395,7 +395,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			get
 			{
-				return (DbParameterCollection) m_cmd.Parameters;
+				return m_cmd.Parameters;
 			}
 		}
 

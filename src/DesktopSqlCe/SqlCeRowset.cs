@@ -603,7 +603,7 @@ namespace Dallerex.DesktopSqlCe
 				// Callers pass the native ordinal, not a list position. With a bookmark, ordinals
 				// match m_arrCol positions. Without one, ordinals start at 1, so ordinal 1 maps to
 				// m_arrCol[0]. Each typed getter below repeats this mapping.
-				SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+				SqlCeColumn column = m_arrCol[iColumn - offset];
 				Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 				// == Get column data: ==
@@ -628,7 +628,7 @@ namespace Dallerex.DesktopSqlCe
 						objVal = BitConverter.ToInt16(arrBytes, 0);
 						break;
 					case Dallerex.Data.OleDbType.I4:
-						objVal = (int) BitConverter.ToInt32(arrBytes, 0);
+						objVal = BitConverter.ToInt32(arrBytes, 0);
 						break;
 					case Dallerex.Data.OleDbType.I8:
 						objVal = BitConverter.ToInt64(arrBytes, 0);
@@ -637,12 +637,12 @@ namespace Dallerex.DesktopSqlCe
 						objVal = BitConverter.ToSingle(arrBytes, 0);
 						break;
 					case Dallerex.Data.OleDbType.R8:
-						objVal = (double) BitConverter.ToDouble(arrBytes, 0);
+						objVal = BitConverter.ToDouble(arrBytes, 0);
 						break;
 					case Dallerex.Data.OleDbType.CY:
 						// CY is a 64-bit integer scaled by 10000, so a raw 123450 becomes 12.345.
 						// The result is a double, so large amounts can lose precision.
-						objVal = (double) ((double) BitConverter.ToInt64(arrBytes, 0) / (double) 10000);
+						objVal = BitConverter.ToInt64(arrBytes, 0) / 10000d;
 						break;
 					case Dallerex.Data.OleDbType.NUMERIC:
 						// NUMERIC layout as read here: byte 0 is precision, byte 1 is scale, byte
@@ -650,7 +650,7 @@ namespace Dallerex.DesktopSqlCe
 						// offsets 3, 7, 11 and 15, lowest word first, so the value needs at least
 						// 19 bytes. Example: precision 5, scale 2, sign 1 and a first word of
 						// 12345 give 123.45.
-						objVal = (decimal) new SqlDecimal((byte) arrBytes[0], (byte) arrBytes[1], (bool) (arrBytes[2]==1), (int) BitConverter.ToInt32(arrBytes, 3), (int) BitConverter.ToInt32(arrBytes, 7), (int) BitConverter.ToInt32(arrBytes, 11), (int) BitConverter.ToInt32(arrBytes, 15) ).Value;
+						objVal = new SqlDecimal(arrBytes[0], arrBytes[1], arrBytes[2] == 1, BitConverter.ToInt32(arrBytes, 3), BitConverter.ToInt32(arrBytes, 7), BitConverter.ToInt32(arrBytes, 11), BitConverter.ToInt32(arrBytes, 15)).Value;
 						break;
 					case Dallerex.Data.OleDbType.BYTES:
 						objVal = arrBytes;
@@ -659,13 +659,13 @@ namespace Dallerex.DesktopSqlCe
 					// day, hour, minute and second. Nothing past byte 12 is read, so no sub-second
 					// part reaches the DateTime.
 					case Dallerex.Data.OleDbType.DBTIMESTAMP:
-						objVal = (DateTime) new DateTime(
-							(int) BitConverter.ToInt16(arrBytes, 0),
-							(int) BitConverter.ToInt16(arrBytes, 2),
-							(int) BitConverter.ToInt16(arrBytes, 4),
-							(int) BitConverter.ToInt16(arrBytes, 6),
-							(int) BitConverter.ToInt16(arrBytes, 8),
-							(int) BitConverter.ToInt16(arrBytes, 10));
+						objVal = new DateTime(
+							BitConverter.ToInt16(arrBytes, 0),
+							BitConverter.ToInt16(arrBytes, 2),
+							BitConverter.ToInt16(arrBytes, 4),
+							BitConverter.ToInt16(arrBytes, 6),
+							BitConverter.ToInt16(arrBytes, 8),
+							BitConverter.ToInt16(arrBytes, 10));
 						break;
 					case Dallerex.Data.OleDbType.GUID:
 						// Guid(byte[]) requires exactly 16 bytes.
@@ -799,7 +799,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Int64: ==
@@ -838,7 +838,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Int32: ==
@@ -873,7 +873,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Int32: ==
@@ -918,7 +918,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Int16: ==
@@ -947,7 +947,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Int16: ==
@@ -988,7 +988,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Decimal: ==
@@ -1002,17 +1002,17 @@ namespace Dallerex.DesktopSqlCe
 					// other words 0 give 123.45.
 					return new decimal(BitConverter.ToInt32(arrbytes, 8), BitConverter.ToInt32(arrbytes, 12), BitConverter.ToInt32(arrbytes, 4), (arrbytes[3]==0 ? false : true), arrbytes[2]);
 				case Dallerex.Data.OleDbType.NUMERIC:
-					return (decimal) new SqlDecimal((byte) arrbytes[0], (byte) arrbytes[1], (bool) (arrbytes[2]==1), (int) BitConverter.ToInt32(arrbytes, 3), (int) BitConverter.ToInt32(arrbytes, 7), (int) BitConverter.ToInt32(arrbytes, 11), (int) BitConverter.ToInt32(arrbytes, 15) ).Value;
+					return new SqlDecimal(arrbytes[0], arrbytes[1], arrbytes[2] == 1, BitConverter.ToInt32(arrbytes, 3), BitConverter.ToInt32(arrbytes, 7), BitConverter.ToInt32(arrbytes, 11), BitConverter.ToInt32(arrbytes, 15)).Value;
 				case Dallerex.Data.OleDbType.I8:
-					return (decimal) new decimal(BitConverter.ToInt64(arrbytes, 0));
+					return new decimal(BitConverter.ToInt64(arrbytes, 0));
 				case Dallerex.Data.OleDbType.I4:
-					return (decimal) new decimal(BitConverter.ToInt32(arrbytes, 0));
+					return new decimal(BitConverter.ToInt32(arrbytes, 0));
 				case Dallerex.Data.OleDbType.I2:
-					return (decimal) new decimal((int) BitConverter.ToInt16(arrbytes, 0));
+					return new decimal(BitConverter.ToInt16(arrbytes, 0));
 				case Dallerex.Data.OleDbType.R8:
-					return (decimal) new decimal((double) BitConverter.ToDouble(arrbytes, 0));
+					return new decimal(BitConverter.ToDouble(arrbytes, 0));
 				case Dallerex.Data.OleDbType.R4:
-					return (decimal) new decimal((float) BitConverter.ToSingle(arrbytes, 0));
+					return new decimal(BitConverter.ToSingle(arrbytes, 0));
 				default:
 					throw new InvalidCastException("Cannot convert data type to Decimal.");
 			}
@@ -1102,7 +1102,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Decimal: ==
@@ -1111,17 +1111,17 @@ namespace Dallerex.DesktopSqlCe
 			{
 				case Dallerex.Data.OleDbType.CY:
 					// CY is scaled by 10000 as in GetValue, so 123450 becomes 12.345.
-					return (float) BitConverter.ToInt64(arrbytes, 0) / (float) 10000;
+					return BitConverter.ToInt64(arrbytes, 0) / 10000f;
 				case Dallerex.Data.OleDbType.R8:
 					return (float) BitConverter.ToDouble(arrbytes, 0);
 				case Dallerex.Data.OleDbType.R4:
-					return (float) BitConverter.ToSingle(arrbytes, 0);
+					return BitConverter.ToSingle(arrbytes, 0);
 				case Dallerex.Data.OleDbType.I2:
-					return (float) BitConverter.ToInt16(arrbytes, 0);
+					return BitConverter.ToInt16(arrbytes, 0);
 				case Dallerex.Data.OleDbType.I4:
-					return (float) BitConverter.ToInt32(arrbytes, 0);
+					return BitConverter.ToInt32(arrbytes, 0);
 				case Dallerex.Data.OleDbType.I8:
-					return (float) BitConverter.ToInt64(arrbytes, 0);
+					return BitConverter.ToInt64(arrbytes, 0);
 				default:
 					throw new InvalidCastException("Cannot convert data type to Single.");
 			}
@@ -1136,7 +1136,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to Decimal: ==
@@ -1145,17 +1145,17 @@ namespace Dallerex.DesktopSqlCe
 			{
 				case Dallerex.Data.OleDbType.CY:
 					// CY is scaled by 10000, so 123450 becomes 12.345.
-					return (double) BitConverter.ToInt64(arrbytes, 0) / 10000d;
+					return BitConverter.ToInt64(arrbytes, 0) / 10000d;
 				case Dallerex.Data.OleDbType.R8:
-					return (double) BitConverter.ToDouble(arrbytes, 0);
+					return BitConverter.ToDouble(arrbytes, 0);
 				case Dallerex.Data.OleDbType.R4:
-					return (double) BitConverter.ToSingle(arrbytes, 0);
+					return BitConverter.ToSingle(arrbytes, 0);
 				case Dallerex.Data.OleDbType.I2:
-					return (double) BitConverter.ToInt16(arrbytes, 0);
+					return BitConverter.ToInt16(arrbytes, 0);
 				case Dallerex.Data.OleDbType.I4:
-					return (double) BitConverter.ToInt32(arrbytes, 0);
+					return BitConverter.ToInt32(arrbytes, 0);
 				case Dallerex.Data.OleDbType.I8:
-					return (double) BitConverter.ToInt64(arrbytes, 0);
+					return BitConverter.ToInt64(arrbytes, 0);
 				default:
 					throw new InvalidCastException("Cannot convert data type to double.");
 			}
@@ -1170,7 +1170,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to DateTime: ==
@@ -1183,26 +1183,26 @@ namespace Dallerex.DesktopSqlCe
 				case Dallerex.Data.OleDbType.DBDATE:
 					// Fixed length column data with date portion only
 					return new DateTime(
-						(int) BitConverter.ToInt16(arrbytes, 0), 
-						(int) BitConverter.ToInt16(arrbytes, 2), 
-						(int) BitConverter.ToInt16(arrbytes, 4));
+						BitConverter.ToInt16(arrbytes, 0),
+						BitConverter.ToInt16(arrbytes, 2),
+						BitConverter.ToInt16(arrbytes, 4));
 				// A time-only value is placed on 0001-01-01, the earliest DateTime date.
 				case Dallerex.Data.OleDbType.DBTIME:
 					// Fixed length column data with time portion only
 					return new DateTime(
 						1, 1, 1,
-						(int) BitConverter.ToInt16(arrbytes, 0), 
-						(int) BitConverter.ToInt16(arrbytes, 2), 
-						(int) BitConverter.ToInt16(arrbytes, 4));
+						BitConverter.ToInt16(arrbytes, 0),
+						BitConverter.ToInt16(arrbytes, 2),
+						BitConverter.ToInt16(arrbytes, 4));
 				case Dallerex.Data.OleDbType.DBTIMESTAMP:
 					// Fixed length column data with date and time portions
 					return new DateTime(
-						(int) BitConverter.ToInt16(arrbytes, 0), 
-						(int) BitConverter.ToInt16(arrbytes, 2), 
-						(int) BitConverter.ToInt16(arrbytes, 4), 
-						(int) BitConverter.ToInt16(arrbytes, 6), 
-						(int) BitConverter.ToInt16(arrbytes, 8), 
-						(int) BitConverter.ToInt16(arrbytes, 10));
+						BitConverter.ToInt16(arrbytes, 0),
+						BitConverter.ToInt16(arrbytes, 2),
+						BitConverter.ToInt16(arrbytes, 4),
+						BitConverter.ToInt16(arrbytes, 6),
+						BitConverter.ToInt16(arrbytes, 8),
+						BitConverter.ToInt16(arrbytes, 10));
 				default:
 					throw new InvalidCastException("Cannot convert data type to DateTime.");
 			}
@@ -1217,7 +1217,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// == Lookup the column type with the supplied index: ==
 			int offset = (HasBookmark ? 0 : 1);	// Accodomate caller reference to rowset data not bookmark
-			SqlCeColumn column = (SqlCeColumn) m_arrCol[iColumn - offset];
+			SqlCeColumn column = m_arrCol[iColumn - offset];
 			Dallerex.Data.OleDbType type = column.Type.OleDbType;
 
 			// == Convert value to SqlDateTime: ==
@@ -1227,27 +1227,27 @@ namespace Dallerex.DesktopSqlCe
 				case Dallerex.Data.OleDbType.DBDATE:
 					// Fixed length column data with date portion only
 					return new SqlDateTime(
-						(int) BitConverter.ToInt16(arrbytes, 0), 
-						(int) BitConverter.ToInt16(arrbytes, 2), 
-						(int) BitConverter.ToInt16(arrbytes, 4));
+						BitConverter.ToInt16(arrbytes, 0),
+						BitConverter.ToInt16(arrbytes, 2),
+						BitConverter.ToInt16(arrbytes, 4));
 				// SqlDateTime cannot hold dates before 1753, so a time-only value is placed on
 				// 1900-01-01 instead of the year 1 used by GetDateTime.
 				case Dallerex.Data.OleDbType.DBTIME:
 					// Fixed length column data with time portion only
 					return new SqlDateTime(
 						1900, 1, 1,
-						(int) BitConverter.ToInt16(arrbytes, 0), 
-						(int) BitConverter.ToInt16(arrbytes, 2), 
-						(int) BitConverter.ToInt16(arrbytes, 4));
+						BitConverter.ToInt16(arrbytes, 0),
+						BitConverter.ToInt16(arrbytes, 2),
+						BitConverter.ToInt16(arrbytes, 4));
 				case Dallerex.Data.OleDbType.DBTIMESTAMP:
 					// Fixed length column data with date and time portions
 					return new SqlDateTime(
-						(int) BitConverter.ToInt16(arrbytes, 0), 
-						(int) BitConverter.ToInt16(arrbytes, 2), 
-						(int) BitConverter.ToInt16(arrbytes, 4), 
-						(int) BitConverter.ToInt16(arrbytes, 6), 
-						(int) BitConverter.ToInt16(arrbytes, 8), 
-						(int) BitConverter.ToInt16(arrbytes, 10));
+						BitConverter.ToInt16(arrbytes, 0),
+						BitConverter.ToInt16(arrbytes, 2),
+						BitConverter.ToInt16(arrbytes, 4),
+						BitConverter.ToInt16(arrbytes, 6),
+						BitConverter.ToInt16(arrbytes, 8),
+						BitConverter.ToInt16(arrbytes, 10));
 				default:
 					throw new InvalidCastException("Cannot convert data type to SqlDateTime.");
 			}
@@ -1382,7 +1382,7 @@ namespace Dallerex.DesktopSqlCe
 				}
 				else
 				{
-					byte [] keybytes = SqlCeConvert.GetBytes(index[i], ((SqlCeColumn) m_arrIdx[i]).Type.OleDbType);
+					byte [] keybytes = SqlCeConvert.GetBytes(index[i], m_arrIdx[i].Type.OleDbType);
 					r = SqlCeApi.SetSeekValueI(m_pRowset, i, keybytes, keybytes.Length);
 				}
 
@@ -1524,7 +1524,7 @@ namespace Dallerex.DesktopSqlCe
 				{
 					string columnName;
 
-					SqlCeColumn column = (SqlCeColumn) m_arrCol[i];
+					SqlCeColumn column = m_arrCol[i];
 					// This renames the shared column object in place. LoadColumnInfo already gives
 					// a bookmark this name.
 					if (i == 0 && HasBookmark)
@@ -1601,7 +1601,7 @@ namespace Dallerex.DesktopSqlCe
 			int cols = m_arrCol.Count;
 			for (i = 0; i < cols; i++)
 			{
-				SqlCeColumn column = (SqlCeColumn) m_arrCol[i];
+				SqlCeColumn column = m_arrCol[i];
 				int ordinal = column.Ordinal;
 				// Values are read by native ordinal but stored by position i. This only lines up
 				// when dt was built by BuildDataTable from the same rowset. NULL cells, and types

@@ -455,7 +455,7 @@ namespace Dallerex.DesktopSqlCe
 				PipeMessage message = pipe.GetMessage();
 				// Code 11 carries a device error. Any other reply is reported as an unexpected
 				// message.
-				if (message.Code == 11)
+				if (message.CommandCode == CommandCode.Fail)
 					throw SqlCeException.FromDevice(pipe);
 				
 				throw new PipeException("Unexpected message on Pipe.");

@@ -34,14 +34,14 @@ namespace Dallerex.DesktopSqlCe
                 if (m_pipe.WaitForAny())
                 {
                     PipeMessage msg = m_pipe.GetMessage();
-                    if (msg.Code == 31)
+                    if (msg.CommandCode == CommandCode.OleDbError)
                     {
                         SqlCeException exc = new SqlCeException(msg);
                         throw exc;
                     }
                     else
                     {
-                        if (msg.Code != 10)
+                        if (msg.CommandCode != CommandCode.Ok)
                         {
                             string strError = "Unexpected reply from device: " + msg.Code.ToString();
                             throw new PipeException(strError);   
@@ -73,14 +73,14 @@ namespace Dallerex.DesktopSqlCe
                 if (m_pipe.WaitForAny())
                 {
                     PipeMessage msg = m_pipe.GetMessage();
-                    if (msg.Code == 31)
+                    if (msg.CommandCode == CommandCode.OleDbError)
                     {
                         SqlCeException exc = new SqlCeException(msg);
                         throw exc;
                     }
                     else
                     {
-                        if (msg.Code != 10)
+                        if (msg.CommandCode != CommandCode.Ok)
                         {
                             string strError = "Unexpected reply from device: " + msg.Code.ToString();
                             throw new PipeException(strError);

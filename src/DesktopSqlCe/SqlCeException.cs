@@ -46,7 +46,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			// A message with code 31 has no leading HResult or text. Its body goes straight to the
 			// error list read by Build.
-			if (msg.Code != 31)
+			if (msg.CommandCode != CommandCode.OleDbError)
 			{
 				m_hr = msg.ReadInt32();
 				m_strMessage = msg.ReadString();

@@ -314,10 +314,10 @@ namespace Dallerex.DesktopSqlCe
 		internal static extern void SetColumnValueI(IntPtr pRowset, int iColumn, byte[] data, int nSize);
 
 		[DllImport("dssce", EntryPoint="SetColumnStatusI", CharSet=CharSet.Unicode)]
-		internal static extern int SetColumnStatusI(IntPtr pRowset, int iColumn, int nStatus);
+		internal static extern int SetColumnStatusI(IntPtr pRowset, int iColumn, ColumnStatus status);
 
 		[DllImport("dssce", EntryPoint="SetSeekStatusI", CharSet=CharSet.Unicode)]
-		internal static extern int SetSeekStatusI(IntPtr pRowset, uint nStatus);
+		internal static extern int SetSeekStatusI(IntPtr pRowset, ColumnStatus status);
 
 		[DllImport("dssce", EntryPoint="SetSeekValueI", CharSet=CharSet.Unicode)]
 		internal static extern int SetSeekValueI(IntPtr pRowset, int iColumn, byte[] data, int nSize);

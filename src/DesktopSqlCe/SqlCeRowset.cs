@@ -396,7 +396,7 @@ namespace Dallerex.DesktopSqlCe
 			bool bIsNull = false;
 			COLUMNDATA data;
 			if (SqlCeApi.GetColumnDataI(m_pRowset, iColumn, out data))
-				bIsNull = (data.dbStatus == 3);
+				bIsNull = (data.dbStatus == Dallerex.Data.ColumnStatus.IsNull);
 			return bIsNull;
 		}
 
@@ -410,7 +410,7 @@ namespace Dallerex.DesktopSqlCe
 			bool bIsNull = false;
 			COLUMNDATA data;
 			if (SqlCeApi.GetColumnDataN(m_pRowset, strColName, out data))
-				bIsNull = (data.dbStatus == 3);
+				bIsNull = (data.dbStatus == Dallerex.Data.ColumnStatus.IsNull);
 			return bIsNull;
 		}
 
@@ -515,7 +515,7 @@ namespace Dallerex.DesktopSqlCe
 			// native call is treated as a bad index.
 			if (objVal == DBNull.Value || objVal == null)
 			{
-				if (SqlCeApi.SetColumnStatusI(m_pRowset, iColumn, 3) == 0)
+				if (SqlCeApi.SetColumnStatusI(m_pRowset, iColumn, Dallerex.Data.ColumnStatus.IsNull) == 0)
 					throw new ArgumentOutOfRangeException("iColumn");
 			}
 			else
@@ -1378,7 +1378,7 @@ namespace Dallerex.DesktopSqlCe
 				if (index[i] == null || index[i] == DBNull.Value)
 				{
 					// Both null and DBNull become a NULL key through status 3.
-					r = SqlCeApi.SetSeekStatusI(m_pRowset, 3u);
+					r = SqlCeApi.SetSeekStatusI(m_pRowset, Dallerex.Data.ColumnStatus.IsNull);
 				}
 				else
 				{
@@ -1904,7 +1904,7 @@ namespace Dallerex.DesktopSqlCe
 	[StructLayout(LayoutKind.Sequential, CharSet=CharSet.Unicode)]
 	internal struct COLUMNDATA
 	{
-		public int dbStatus;
+		public Dallerex.Data.ColumnStatus dbStatus;
 		public int nLength;
 	}
 }

@@ -152,10 +152,8 @@ namespace Dallerex.DesktopSqlCe
                     PipeMessage msg = m_pipe.GetMessage();
                     // Read once, so a handler removed meanwhile on another thread cannot null it.
                     SqlCeTableCopyEventHandler progress = p;
-                    // Get the command
-                    CommandCode cmd = (CommandCode) msg.Code;
                     // Check command
-                    switch (cmd)
+                    switch (msg.CommandCode)
                     {
                         case CommandCode.Ok:
                             bLoop = false;

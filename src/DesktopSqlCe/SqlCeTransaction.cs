@@ -46,7 +46,7 @@ namespace Dallerex.DesktopSqlCe
 			if (m_pipe.WaitForAny())
 			{
 				PipeMessage message = m_pipe.GetMessage();
-				if (message.Code == 11)
+				if (message.CommandCode == CommandCode.Fail)
 					throw SqlCeException.FromDevice(m_pipe);
 			}
 			else

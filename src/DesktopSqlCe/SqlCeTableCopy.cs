@@ -11,7 +11,7 @@ namespace Dallerex.DesktopSqlCe
     /// The SqlCeTableCopy object allows application developers to copy the
     /// contents of a database table from one database to another. Table
     /// contents can be copied in a multi-threaded or a single-threaded
-    /// manner. When using multiple threads, the SqlCeTableCopyEventHanlder
+    /// manner. When using multiple threads, the SqlCeTableCopyEventHandler
     /// can be called to raise an event when the operation completes. In
     /// addition, the event may be raised to provide indications of progress.
     /// </summary>
@@ -20,15 +20,15 @@ namespace Dallerex.DesktopSqlCe
         /// <summary>
         /// <para>Delegate declaration for the TableCopy Progress event.</para>
         /// </summary>
-        private SqlCeTableCopyEventHandler p;
+        private SqlCeTableCopyEventHandler m_progress;
         public event SqlCeTableCopyEventHandler Progress
         {
             // Both accessors lock the instance, so handlers can be added or removed from another
             // thread while a copy runs. The copy loop reads the delegate field once per message.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { p = (SqlCeTableCopyEventHandler) Delegate.Combine(p, value); }
+            add { m_progress = (SqlCeTableCopyEventHandler) Delegate.Combine(m_progress, value); }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { p = (SqlCeTableCopyEventHandler) Delegate.Remove(p, value); }
+            remove { m_progress = (SqlCeTableCopyEventHandler) Delegate.Remove(m_progress, value); }
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Dallerex.DesktopSqlCe
                     // Get the message
                     PipeMessage msg = m_pipe.GetMessage();
                     // Read once, so a handler removed meanwhile on another thread cannot null it.
-                    SqlCeTableCopyEventHandler progress = p;
+                    SqlCeTableCopyEventHandler progress = m_progress;
                     // Check command
                     switch (msg.CommandCode)
                     {

@@ -645,9 +645,9 @@ namespace Dallerex.DesktopSqlCe
 
 
 		/// <summary>
-		/// Waits for a response from the server of the specified PipeCode.
+		/// Waits for a response from the server of the specified CommandCode.
 		/// </summary>
-		/// <param name="code">The PipeCode for which to wait.</param>
+		/// <param name="code">The CommandCode for which to wait.</param>
 		public bool WaitFor(CommandCode code)
 		{
 			if (!IsOpen)
@@ -655,9 +655,9 @@ namespace Dallerex.DesktopSqlCe
 
 			// Blocks until the native side reports the given code. Zero from the native call means
 			// it did not arrive.
-			int m = SqlCeApi.PipeWaitFor(m_pPipe, (int)code);
+			int nResult = SqlCeApi.PipeWaitFor(m_pPipe, (int)code);
 			
-			if (m == 0)
+			if (nResult == 0)
 				return false;
 
 			return true;
@@ -675,9 +675,9 @@ namespace Dallerex.DesktopSqlCe
 
 			// Code 0 asks the native side to return on any command or error rather than a specific
 			// code.
-			int m = SqlCeApi.PipeWaitFor(m_pPipe, 0);
+			int nResult = SqlCeApi.PipeWaitFor(m_pPipe, 0);
 
-			if (m == 0)
+			if (nResult == 0)
 				return false;
 
 			return true;
@@ -728,28 +728,28 @@ namespace Dallerex.DesktopSqlCe
 		/// <param name="iIndex">The EDB server index.</param>
 		public bool SelectServer(int iIndex)
 		{
-			int m;
+			int nResult;
 
 			// Reselecting the last acknowledged index returns true without contacting the device.
 			if (iIndex == m_iServer)
 				return true;
 
-			m = SqlCeApi.PipeSelectServer(m_pPipe, iIndex);
+			nResult = SqlCeApi.PipeSelectServer(m_pPipe, iIndex);
 
 			// The native result means: -1 is a timeout and throws; 1 records the new index; any
 			// other value returns false and keeps the previous index.
-			if (m == -1)
+			if (nResult == -1)
 				throw new PipeException("Timeout waiting for SelectServer acknowledgement.");
 
-			if (m == 1)
+			if (nResult == 1)
 				m_iServer = iIndex;
 
-			return (m == 1);
+			return (nResult == 1);
 		}
 
 
 		/// <summary>
-		/// Gets a message from the server. May be either a PipeCode or 
+		/// Gets a message from the server. May be either a CommandCode or 
 		/// user-defined response.
 		/// </summary>
 		public PipeMessage GetMessage()
@@ -777,7 +777,7 @@ namespace Dallerex.DesktopSqlCe
 
 
 		/// <summary>
-		/// Gets an error from the server. May be either a PipeCode or 
+		/// Gets an error from the server. May be either a CommandCode or 
 		/// user-defined response.
 		/// </summary>
 		public PipeMessage GetError()

@@ -365,8 +365,7 @@ namespace Dallerex.DesktopSqlCe
 		/// </summary>
 		protected override DbParameter CreateDbParameter()
 		{
-			SqlCeParameter param = new SqlCeParameter();
-			return param;
+			return new SqlCeParameter();
 		}
 
 

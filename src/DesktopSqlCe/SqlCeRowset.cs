@@ -1857,8 +1857,7 @@ namespace Dallerex.DesktopSqlCe
 					}
 					throw new InvalidOperationException(sb.ToString());
 				}
-				SqlCeRowset rs = new SqlCeRowset(m_db, pRowset);
-				return rs;
+				return new SqlCeRowset(m_db, pRowset);
 			}
 		}
 		#endregion // Additional services

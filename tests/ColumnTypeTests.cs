@@ -8,7 +8,7 @@ using Xunit;
 namespace Dallerex.DesktopSqlCe.Tests
 {
 	/// <summary>
-	/// Job 17: column types, parameter values and the byte layouts sent to the device.
+	/// Column types, parameter values and the byte layouts sent to the device.
 	/// </summary>
 	public class ColumnTypeTests
 	{

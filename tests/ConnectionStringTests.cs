@@ -5,7 +5,7 @@ using Xunit;
 namespace Dallerex.DesktopSqlCe.Tests
 {
 	/// <summary>
-	/// Job 1: the settings that a connection string gives.
+	/// The settings that a connection string gives.
 	/// </summary>
 	public class ConnectionStringTests
 	{

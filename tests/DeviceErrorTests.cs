@@ -7,7 +7,7 @@ using Xunit;
 namespace Dallerex.DesktopSqlCe.Tests
 {
 	/// <summary>
-	/// Job 18: device errors as exceptions, from the messages the device sends.
+	/// Device errors as exceptions, from the messages the device sends.
 	/// </summary>
 	public class DeviceErrorTests
 	{

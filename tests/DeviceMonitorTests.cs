@@ -9,7 +9,7 @@ using Xunit;
 namespace Dallerex.DesktopSqlCe.Tests
 {
 	/// <summary>
-	/// Job 16: the stand-in connection manager reports a client that connects to the port of
+	/// The stand-in connection manager reports a client that connects to the port of
 	/// DSSCE_DEVICE_PORT on this machine as a device, with its address, and its disconnection.
 	/// </summary>
 	public class DeviceMonitorTests

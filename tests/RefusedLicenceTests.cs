@@ -7,8 +7,8 @@ using Xunit;
 namespace Dallerex.DesktopSqlCe.Tests
 {
 	/// <summary>
-	/// Jobs 1 to 15 run from their start up to the licence refusal of the dssce stand-in:
-	/// no pipe ever opens.
+	/// Every job that needs an open pipe runs from its start up to the licence refusal of the
+	/// dssce stand-in: no pipe ever opens.
 	/// </summary>
 	public class RefusedLicenceTests
 	{

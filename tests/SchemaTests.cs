@@ -8,7 +8,7 @@ using Xunit;
 namespace Dallerex.DesktopSqlCe.Tests
 {
 	/// <summary>
-	/// Job 8: table DDL from the schema records the device sends.
+	/// Table DDL from the schema records the device sends.
 	/// </summary>
 	public class SchemaTests
 	{

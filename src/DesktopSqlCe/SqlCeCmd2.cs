@@ -432,14 +432,15 @@ namespace Dallerex.DesktopSqlCe
 					byte scale = message.ReadInt8();
 					string name = message.ReadString();
 
-					// Flag bit 16 marks an unsigned type and bit 128 a fixed-length one.
-					bool unsigned = ((flags & 16) != 0);
-					bool fixedLength = ((flags & 128) != 0);
+					// The flags are OLE DB column flags: bit 16 marks a fixed-length type and bit 128
+					// a long one.
+					bool fixedLength = ((flags & 16) != 0);
+					bool isLong = ((flags & 128) != 0);
 
 					SqlCeColumnType type = new SqlCeColumnType(
 														(Dallerex.Data.OleDbType)(ushort)dataType,
-														unsigned,
-														fixedLength);
+														fixedLength,
+														isLong);
 					
 					SqlCeParameter param = new SqlCeParameter(
 						name,
